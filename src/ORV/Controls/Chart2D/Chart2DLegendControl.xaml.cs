@@ -1,0 +1,28 @@
+/*
+ * Code-behind for a WPF user control. The constructor loads the paired markup through
+ * InitializeComponent, which must run before any element declared in that markup is used.
+ */
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media.Media3D;
+using BrineLia;
+
+namespace ORV.Controls.Chart2D
+{
+    /// <summary>
+    /// Interaction logic for Chart2DLegendControl.xaml
+    /// </summary>
+    public partial class Chart2DLegendControl : UserControl
+    {
+        public Chart2DLegendControl()
+        {
+            InitializeComponent();
+        }
+
+        private void Border_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using OptimizeManager.interop;
+
+namespace ORV.OResultData
+{
+	internal static class Factory
+	{
+		public static IORData createORData(string file_name, out bool isError, out string error)
+		{
+			isError = false;
+			error = "";
+			try
+			{
+				string text = Path.GetExtension(file_name).ToLowerInvariant().Trim();
+				if (text != null)
+				{
+					if (!(text == ".ors"))
+					{
+						if (text == ".tmp")
+						{
+							return new OResultDataFileORS(file_name, out isError, out error);
+						}
+						if (text == ".mcreport")
+						{
+							Guid guid = new Guid("14767D85-6FC4-47A2-A680-8938AE934F79");
+							IOptimizationResultsHelper optimizationResultsHelper = (CClassicReportContainer)Activator.CreateInstance(Type.GetTypeFromCLSID(guid));
+							(optimizationResultsHelper as IReportContainer).LoadMCReport(file_name);
+							return Factory.createORData(ref optimizationResultsHelper, true, out isError, out error);
+						}
+					}
+					else
+					{
+						return new OResultDataFileORS(file_name, out isError, out error);
+					}
+				}
+			}
+			catch (Exception)
+			{
+			}
+			return null;
+		}
+
+		public static IORData createORData(ref IOptimizationResultsHelper strategy_results, bool isFileMode, out bool isError, out string error)
+		{
+			OResultDataSOR oresultDataSOR = new OResultDataSOR(ref strategy_results, isFileMode, out isError, out error);
+			if (isError)
+			{
+				oresultDataSOR.Dispose();
+				return null;
+			}
+			return oresultDataSOR;
+		}
+	}
+}

@@ -1,0 +1,221 @@
+using ORV.Helper;
+using System;
+using System.Collections.Generic;
+using OptimizeManager.interop;
+using System.Linq;
+using System.Text;
+using OptimizeManager;
+using WPFControls;
+using System.Globalization;
+namespace ORV.OResultData
+{
+	class OResultDataSOR : OResultDataBase
+	{
+		private IOptimizationResultsHelper _strategy_results;
+		private IReportContainer _report_Container;
+
+		public IOptimizableSignalContainer OptContainer { get { if (_optContainer == null) _optContainer = _strategy_results as IOptimizableSignalContainer ; return _optContainer; } }
+		private IOptimizableSignalContainer _optContainer;
+		private List<InputHelper> inputsInfo;
+
+		private IReportContainer ReportContainer { get { if (_report_Container == null) _report_Container = _strategy_results as IReportContainer; return _report_Container; } }
+		public override bool IsMCReport { get { return ReportContainer != null; } }
+
+
+		public OResultDataSOR(ref IOptimizationResultsHelper strategy_results, bool isFileMoode, out bool isError, out string error)
+		{
+			inputsInfo = new List<InputHelper>();
+			isError = false;
+			error = ""; 
+			_isFileMode = isFileMoode;
+			_strategy_results = strategy_results;
+
+			try
+			{
+				if (IsMCReport)
+				{
+					ReportContainer.GetCurrentOptCriterion(out _funcOptimizeName, out _funcOptimizeType);
+				}
+				System.Diagnostics.Trace.TraceInformation("OResultDataSOR: Init load");
+
+				if (OptContainer != null)
+				{
+					System.Diagnostics.Trace.TraceInformation("OResultDataSOR: Load Optimization User Info");
+					StringBuilder strOptUserInfo = new StringBuilder();
+					for (uint signId = 0; signId < OptContainer.SignalCount; signId++)
+					{
+						string signalName = OptContainer[signId];
+						IOptimazableInputContainer inpContainer = OptContainer.get_SignalInputs(signId);
+						if (inpContainer == null)
+							continue;
+						if (inpContainer != null)
+						{
+							
+							for (uint i = 0; i < inpContainer.InputCount; i++)
+							{
+								int state = inpContainer[i];
+								if (state == (int)IEInputState.eUserInullableNoNA && inpContainer.get_IsInputOptimizable(i) == (int)InputsOptionalType.Optimizable)
+								{
+									
+									int vtype = inpContainer.get_InputValueType(i);
+									string inputName = inpContainer.get_InputName(i);
+									Double strStart;
+									Double strEnd;
+									Double strStep;
+
+									string valStart;
+									string valEnd;
+									string valStep;
+									inpContainer.GetInputValues(i, out valStart, out valEnd, out valStep);
+									string currentValue = inpContainer.get_LocalCurrentValue(i); 
+
+									if (	Double.TryParse(currentValue, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture,  out strEnd) && 
+											Double.TryParse(valStart, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out strStart) && 
+											Double.TryParse(valEnd, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture,  out strEnd) &&
+										Double.TryParse(valStep, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out strStep))
+									{
+										inputsInfo.Add(new InputHelper() { Name = signalName, SubName = inputName, Start = strStart, Stop = strEnd, Step = strStep });
+										if (strStart != strEnd)
+										{
+											strOptUserInfo.AppendLine(string.Format("{0} {1} ({2}...{3}, {4})", signalName, inputName, strStart, strEnd, strStep));
+										}
+										else
+										{
+											strOptUserInfo.AppendLine(string.Format("{0} {1} ({2})", signalName, inputName, strStart));
+										}
+									}
+									else 
+									{
+										throw new Exception("Not parse inputs");
+									}
+								}
+							}
+							
+							Utils.ReleaseComRef(inpContainer);
+						}
+					}
+					_strategyInfo = strOptUserInfo.ToString().Trim();
+				}
+
+				System.Diagnostics.Trace.TraceInformation("OResultDataSOR: Get Column Count");
+				uint count_col;
+				_strategy_results.GetColumnCount(out count_col);
+				System.Diagnostics.Trace.TraceInformation("OResultDataSOR: Column Count got success");
+				System.Diagnostics.Trace.TraceInformation("OResultDataSOR: Get Inputs Column Count");
+				uint inp_col;
+				_strategy_results.GetInputsColumnCount(out inp_col);
+				System.Diagnostics.Trace.TraceInformation("OResultDataSOR: Inputs Column Count got success");
+
+				uint cnt_fn = count_col - inp_col;
+
+				System.Diagnostics.Trace.TraceInformation("OResultDataSOR: Load Captions");
+				LoadCaptions(count_col, cnt_fn);
+				System.Diagnostics.Trace.TraceInformation("OResultDataSOR: Captions loaded");
+
+				System.Diagnostics.Trace.TraceInformation("OResultDataSOR: Load Table");
+				LoadTable(count_col, cnt_fn, out _complete_type);
+				System.Diagnostics.Trace.TraceInformation("OResultDataSOR: Table loaded");
+			}
+			catch(OutOfMemoryException ex)
+			{
+				isError = true;
+				error = Properties.Resources.OutOfMemoty;
+				System.Diagnostics.Trace.TraceError("OResultDataSOR: {0} \r\n{1}", ex.Message, ex.StackTrace);
+			}
+			catch (Exception ex)
+			{
+				isError = true;
+				error = Properties.Resources.BrokenReport;
+				System.Diagnostics.Trace.TraceError("OResultDataSOR: {0} \r\n{1}", ex.Message, ex.StackTrace);
+			}
+		}
+
+		
+
+
+		private void LoadTable(uint cols, uint funcCount, out ResultCompleteType resultCompleteType)
+		{
+			uint rowCnt;
+			_strategy_results.GetRowCount(out rowCnt);
+			fillInputs(rowCnt, cols - funcCount, out resultCompleteType);
+			fillValues(rowCnt, funcCount);
+		}
+
+
+		
+		/// <summary>
+		/// Загрузка заголовков колонок
+		/// </summary>
+		/// <param name="cols">Колличество колонок</param>
+		/// <param name="fcnt">Колличество функций</param>
+		private void LoadCaptions(uint cols, uint fcnt)
+		{
+			_funcNames = new string[fcnt];
+			_inputNames = new string[cols - fcnt];
+			_signalNames = null;
+			_sigInpNames = new string[cols - fcnt];
+			for (uint i = 0; i < cols; i++)
+			{
+				string caption;
+				_strategy_results.GetColumnCaption(i, out caption);
+
+				if (string.IsNullOrWhiteSpace(caption)) caption = DateTime.Now.Ticks.ToString();
+				
+
+				if(i < fcnt)
+					_funcNames[i] = caption;
+				else
+				{
+					int count = 0;
+					string ns = caption;
+					string foundStr;
+					while ((foundStr = _inputNames.FirstOrDefault(s => s == ns)) != null)
+						ns = caption + "#" + (++count).ToString(CultureInfo.InvariantCulture);
+
+					_inputNames[i - fcnt] = ns;
+					_sigInpNames[i - fcnt] = ns;
+				}
+			}
+		}
+
+		public override sealed void SaveAsORS(string file_name)
+		{
+			_strategy_results.SaveResults(file_name);
+		}
+
+		public override sealed void SaveAsMCReport(string filename)
+		{
+			if(ReportContainer != null)
+				(ReportContainer).SaveMCReport(filename);
+		}
+
+		public override sealed void ApplyRow(int row_index, System.Windows.Window owner)
+		{
+			if (IsFileMode)
+				return;
+
+			string question = Properties.Resources.ApplyRowMsg + Environment.NewLine;
+			for (int column = 0, count = _inputNames.Length; column < count; column++)
+			{
+				question += _inputNames[column]+": " + _inputs[row_index, column].ToString();
+				if (column != count - 1) question += Environment.NewLine;
+			}
+
+			if (CustomMessageBoxResult.Yes == CustomMessageBox.Show(question,ProductPathInfo.ProductPathInfo.ProductName, CustomMessageBoxButtons.YesNo, CustomMessageBoxImage.Question, CustomMessageBoxResult.Yes, owner,500,400,false))
+			{
+				_strategy_results.ApplyRowInputs((uint)row_index);
+			}
+
+		}
+
+		public override void Dispose()
+		{
+			Utils.ReleaseComRef(_strategy_results);
+			_strategy_results = null;
+			Utils.ReleaseComRef(_report_Container );
+			_report_Container = null;
+			Utils.ReleaseComRef(_optContainer);
+			_optContainer = null;
+		}
+	}
+}
