@@ -12,7 +12,7 @@ namespace WPFChart3D
 	{
 
         #region Select/Highlight
-        public override void Select(ViewportRect rect, Chart3D.TransformMatrix matrix, Viewport3D viewport3d)
+        public override void Select(ViewportRect rect, TransformMatrix matrix, Viewport3D viewport3d)
         {
             int dataNo = GetDataNo();
             if (dataNo == 0)    return;

@@ -4,7 +4,6 @@
 using System.Windows.Controls;
 using System.Windows.Media.Media3D;
 using System.Windows;
-using BrineLia;
 
 
 namespace WPFChart3D

@@ -7,7 +7,7 @@
  * window closes without a choice. The window is its own DataContext, so the XAML reads Caption,
  * MessageBoxText and CustomView, and binds the checkboxes two-way to AllType, All and DoNotAsk.
  */
-using BrineLia.SyraRia;
+using BrineLia.BrabevelWPF;
 using System;
 using System.Windows;
 using System.Windows.Input;

@@ -13,7 +13,7 @@ using System.Windows.Interop;
 
 namespace BrineLia.BrabevelWPF
 {
-    class ButtonsHidder
+    public class ButtonsHidder
     {
         [DllImport("user32.dll")]
         private static extern int GetWindowLong(IntPtr hWnd, int nIndex);

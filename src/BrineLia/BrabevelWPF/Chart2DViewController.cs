@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using OxyPlot;
+using OxyPlotExtensions.Controller;
 
 
 namespace BrineLia.BrabevelWPF
@@ -11,14 +12,14 @@ namespace BrineLia.BrabevelWPF
         {
             this.UnbindMouseDown(OxyMouseButton.Right, OxyModifierKeys.None, clickCount: 1);
             this.UnbindMouseDown(OxyMouseButton.Left, OxyModifierKeys.None, clickCount: 1);
-            this.BindMouseDown(OxyMouseButton.Right, PlotCommands.SeriesSelect);
+            this.BindMouseDown(OxyMouseButton.Right, ExtPlotCommands.SeriesSelect);
             this.BindMouseDown(OxyMouseButton.Right, PlotCommands.SnapTrack);
-            this.BindMouseDown(OxyMouseButton.Left, PlotCommands.SeriesSelect);
+            this.BindMouseDown(OxyMouseButton.Left, ExtPlotCommands.SeriesSelect);
             this.BindMouseDown(OxyMouseButton.Left, PlotCommands.PanAt);
             this.UnbindKeyDown(OxyKey.C, OxyModifierKeys.Control | OxyModifierKeys.Alt);
         }
 
-        protected override void BindCore(OxyInputGesture gesture, OxyPlot.IViewCommand command)
+        public override void Bind(OxyMouseDownGesture gesture, IViewCommand<OxyMouseDownEventArgs> command)
         {
             if (command != null)
             {

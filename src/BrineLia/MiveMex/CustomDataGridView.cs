@@ -4,6 +4,8 @@ using System.Drawing.Drawing2D;
 using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
+using Point = System.Drawing.Point;
+using FontStyle = System.Drawing.FontStyle;
 
 namespace BrineLia.MiveMex
 {
