@@ -6,6 +6,8 @@ using System.Windows.Controls;
 
 namespace ORV
 {
+	public enum EDigitFormatType { Auto, Currency, Percent, D0, D1, D2, D3, D4, D5, D6, D7, D8, D9, D10 }
+
 	static class Utils
 	{
 		public static string TempFileName
@@ -33,7 +35,7 @@ namespace ORV
 
 		public static void ReleaseComRef<T>(T _ptr)
 		{
-			if(!object.ReferenceEquals(null,_ptr))
+			if(!object.ReferenceEquals(null,_ptr) && System.Runtime.InteropServices.Marshal.IsComObject(_ptr))
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(_ptr);
 		}
 		public static void ReleaseComRef<T>(ref T _ptr)

@@ -23,8 +23,7 @@ namespace ORV.OResultData
 						}
 						if (text == ".mcreport")
 						{
-							Guid guid = new Guid("14767D85-6FC4-47A2-A680-8938AE934F79");
-							IOptimizationResultsHelper optimizationResultsHelper = (CClassicReportContainer)Activator.CreateInstance(Type.GetTypeFromCLSID(guid));
+							IOptimizationResultsHelper optimizationResultsHelper = new CClassicReportContainer();
 							(optimizationResultsHelper as IReportContainer).LoadMCReport(file_name);
 							return Factory.createORData(ref optimizationResultsHelper, true, out isError, out error);
 						}

@@ -31,8 +31,7 @@ namespace ORV.OResultData
 
             try
             {
-                var guid = new Guid("43235A42-59A0-4E04-9328-F2CFA967DE7B");
-                _optimize_manager = (COptimizationResultsManager)Activator.CreateInstance(Type.GetTypeFromCLSID(guid));
+                _optimize_manager = new COptimizationResultsManager();
                 
             }
             catch (Exception e)
@@ -52,13 +51,13 @@ namespace ORV.OResultData
                 var result = _data_source.GetDataType();
                 switch (result)
                 {
-                    case DataTypeComplete.FULL_DATA:
+                    case OptimizationResultsDataProvider.interop.DataTypeComplete.FULL_DATA:
                         _complete_type = ResultCompleteType.Full;
                         break;
-                    case DataTypeComplete.PARTIAL_DATA:
+                    case OptimizationResultsDataProvider.interop.DataTypeComplete.PARTIAL_DATA:
                         _complete_type = ResultCompleteType.Partial;
                         break;
-                    case DataTypeComplete.GA_DATA:
+                    case OptimizationResultsDataProvider.interop.DataTypeComplete.GA_DATA:
                         _complete_type = ResultCompleteType.GA;
                         break;
                     default:

@@ -141,6 +141,67 @@ namespace ORV.OResultData
 			fillValues(rowCnt, funcCount);
 		}
 
+		/// <summary>
+		/// Loads the input columns, which follow the function columns, and tells how the runs cover the grid that
+		/// the optimised inputs' start, stop and step span: all of it (Full), a part (Partial), off it or no grid (GA).
+		/// </summary>
+		private void fillInputs(uint rowCnt, uint inputCount, out ResultCompleteType resultCompleteType)
+		{
+			uint funcCount = (uint)_funcNames.Length;
+			_inputs = new double[rowCnt, inputCount];
+			for (uint row = 0; row < rowCnt; row++)
+				for (uint i = 0; i < inputCount; i++)
+					_strategy_results.GetValue(row, funcCount + i, out _inputs[row, i]);
+
+			resultCompleteType = ResultCompleteType.GA;
+			if (inputCount == 0 || inputsInfo.Count != inputCount)
+				return;
+			long count;
+			double gridSize = 1;
+			foreach (var input in inputsInfo)
+			{
+				gridIndex(input, input.Start, out count);
+				gridSize *= count;
+			}
+			var runs = new HashSet<string>();
+			for (uint row = 0; row < rowCnt; row++)
+			{
+				var key = new StringBuilder();
+				for (int i = 0; i < inputsInfo.Count; i++)
+				{
+					long index = gridIndex(inputsInfo[i], _inputs[row, i], out count);
+					if (index < 0)
+						return;
+					key.Append(index).Append(',');
+				}
+				runs.Add(key.ToString());
+			}
+			resultCompleteType = runs.Count == gridSize ? ResultCompleteType.Full : ResultCompleteType.Partial;
+		}
+
+		/// <summary>
+		/// The index of value among Start, Start + Step, ... up to Stop, Stop itself being the last point; -1 when it is off them.
+		/// </summary>
+		private static long gridIndex(InputHelper input, double value, out long count)
+		{
+			double step = Math.Abs(input.Step) * Math.Sign(input.Stop - input.Start), tolerance = Math.Abs(step) * 1e-6 + 1e-12;
+			long n = step == 0 ? 0 : (long)Math.Floor((input.Stop - input.Start) / step + 1e-9);
+			bool isStopOff = Math.Abs(input.Start + n * step - input.Stop) > tolerance;
+			count = n + (isStopOff ? 2 : 1);
+			if (isStopOff && Math.Abs(value - input.Stop) <= tolerance)
+				return n + 1;
+			long index = step == 0 ? 0 : (long)Math.Round((value - input.Start) / step);
+			return index >= 0 && index <= n && Math.Abs(input.Start + index * step - value) <= tolerance ? index : -1;
+		}
+
+		private void fillValues(uint rowCnt, uint funcCount)
+		{
+			_values = new double[rowCnt, funcCount];
+			for (uint row = 0; row < rowCnt; row++)
+				for (uint f = 0; f < funcCount; f++)
+					_strategy_results.GetValue(row, f, out _values[row, f]);
+		}
+
 
 		
 		/// <summary>
