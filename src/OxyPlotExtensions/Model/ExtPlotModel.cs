@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media;
 using OxyPlot;
 using OxyPlot.Axes;
@@ -10,10 +12,54 @@ namespace OxyPlotExtensions.Model
 {
 	public class ExtPlotModel : PlotModel
 	{
+		private readonly Dictionary<string, Control> shownControls = new Dictionary<string, Control>();
+
 		public ExtPlotModel()
 		{ }
 
-		public override Series GetSeriesFromPoint(ScreenPoint point, double limit = 100)
+		/// <summary>Creates the legend shown over the plot for a parent view, in place of OxyPlot's own.</summary>
+		public Func<object, Control> CustomLegendControl { get; set; }
+		/// <summary>Creates the control shown over the plot while IsCustomError.</summary>
+		public Func<object, Control> CustomErrorControl { get; set; }
+		public bool IsCustomLegend { get; set; }
+		public bool IsCustomError { get; set; }
+
+		public new OxyPlot.Wpf.PlotView PlotView
+		{
+			get { return base.PlotView as OxyPlot.Wpf.PlotView; }
+		}
+
+		protected override void RenderOverride(IRenderContext rc, double width, double height)
+		{
+			base.RenderOverride(rc, width, height);
+			if (PlotView == null)
+				return;
+			ShowControl("legend", CustomLegendControl, IsCustomLegend && IsLegendVisible, c => new Point(PlotArea.Right - c.ActualWidth, PlotArea.Top));
+			ShowControl("error", CustomErrorControl, IsCustomError, c => new Point(PlotArea.Center.X - c.ActualWidth / 2, PlotArea.Center.Y - c.ActualHeight / 2));
+			foreach (var axis in Axes.OfType<ExtLinearAxis>().Where(a => a.IsHorizontal()))
+				ShowControl("title" + axis.Key, axis.TitleControl, axis.IsAxisVisible, c => new Point((axis.ScreenMin.X + axis.ScreenMax.X - c.ActualWidth) / 2, height - c.ActualHeight));
+		}
+
+		/// <summary>Puts the control made for the view on its RenderCanvas (replacing an older one in the same slot) at the given place.</summary>
+		void ShowControl(string slot, Func<object, Control> create, bool visible, Func<Control, Point> position)
+		{
+			var canvas = PlotView.RenderCanvas;
+			var control = create?.Invoke(PlotView);
+			Control old;
+			if (shownControls.TryGetValue(slot, out old) && old != control)
+				canvas.Children.Remove(old);
+			shownControls[slot] = control;
+			if (control == null)
+				return;
+			if (control.Parent == null)
+				canvas.Children.Add(control);
+			control.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+			var p = position(control);
+			Canvas.SetLeft(control, p.X);
+			Canvas.SetTop(control, p.Y);
+		}
+
+		public new Series GetSeriesFromPoint(ScreenPoint point, double limit = 100)
 		{
 			limit = 10;
 			double distance = double.MaxValue;
