@@ -11,12 +11,9 @@ using ORV.OResultData;
 using OptimizeManager;
 using Microsoft.Win32;
 using BrineLia;
-using OptimizeManager.Parameters;
-using OptimizeManager.Strategy;
 using Point = System.Windows.Point;
 using System.Windows.Media.Media3D;
 using System.Runtime.CompilerServices;
-using BrineLia.WPF;
 
 
 namespace ORV

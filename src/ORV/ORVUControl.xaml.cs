@@ -58,14 +58,18 @@ namespace ORV
         /// </summary>
         public void ShowTableSettingsDialog()
         {
+            var tvdc = ucChartTb.DataContext as TableViewDataContext;
+            tvdc.TableInfoObj.ReorderColumnsByIndexes();
+            var vm = new TableSettingsVM(tvdc.Headers, tvdc.TableInfoObj.Copy());
             var wind = new Controls.TableControlSettingsWindow();
-            wind.DataContext = ucChartTb.DataContext;
+            wind.DataContext = vm;
 
             // A null or false dialog result, from closing or cancelling, leaves the table
             // unchanged.
             if (!wind.ShowDialog()??false)
                 return;
 
+            tvdc.TableInfoObj = vm.TableInfoObj;
             this.ApplySettings(wind.IsDefaultView, wind.IsDefaultSorting);
         }
 

@@ -385,6 +385,7 @@ namespace ORV
                 OptimizeManager.interop.IOptimizationResultsHelper pOptimizeResults = new OptimizeManager.interop.CClassicReportContainer();
                 (pOptimizeResults as OptimizeManager.interop.IReportContainer).LoadMCReport(filePath);
                 result = FromStrategyOptimizerResults(ref pOptimizeResults,filePath,true);
+                if (result == null) return null;
                 result._mode = mode;
                 result._ors_file_name = filePath;
                 result._settings_file_name = settings_file_name;
@@ -405,7 +406,7 @@ namespace ORV
                         string errorMsg = "";
                         IORData ORSResults = Factory.createORData(filePath, out isError, out errorMsg);
 
-                        if (ORSResults == null)
+                        if (ORSResults == null || isError)
                         {
                             if (isError)
                             {
@@ -1064,7 +1065,7 @@ namespace ORV
         /**************************************************************************************/
         public override void Dispose()
         {
-            if (IsFakeWnd)
+            if (IsFakeWnd || _data == null)
             {
                 return;
             }

@@ -42,7 +42,7 @@ namespace ORV
                 DataContext = model;
                 InitHelper();
 
-                ButtonsHidder.CreateHidder(this, true);
+                BrineLia.BrabevelWPF.ButtonsHidder.CreateHidder(this, true, false);
 
                 ucChartTb.DataContext = model.SpreadsheetDataContext;
                 ucChartTb.Loaded += ucChartTb_Loaded;
@@ -69,7 +69,7 @@ namespace ORV
                     tBtnShowGrid.Visibility = Visibility.Collapsed;
                     this.tBtnShowGrid.Visibility = Visibility.Collapsed;
                     this.BtnAddSurface.Visibility = Visibility.Collapsed;
-                    if (!ProductPathInfo.ProductPathInfo.ProductName.ToLowerInvariant().Contains("optimization result visualizer"))
+                    if (!ProductPathInfo.ProductName.ToLowerInvariant().Contains("optimization result visualizer"))
                         BtnShow3DOld.Visibility = Visibility.Visible;
                 }
             }

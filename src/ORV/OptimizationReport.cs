@@ -4,6 +4,7 @@
  * out-of-memory error or any other exception is reported in a message box and written to the trace
  * log. DoEvents and ExitFrame let queued dispatcher work run without leaving the caller.
  */
+using System;
 using ORVProxyInterface.Interop;
 using BrineLia;
 using System.Diagnostics;
@@ -36,7 +37,8 @@ namespace ORV
       Trace.TraceInformation("ShowReport: Init Window");
             try
             {
-                ORVWindow reportWindow = new ORVWindow(model);
+                ORVWindow reportWindow = _window = new ORVWindow(model);
+                reportWindow.Closed += (s, e) => _window = null;
                 Trace.TraceInformation("ShowReport: Window created");
                 WindowInteropHelper interopHelper = new WindowInteropHelper((Window)reportWindow);
                 // Making the host's window the owner keeps the report above it and ties the report
@@ -50,7 +52,7 @@ namespace ORV
                 if (isRealModal == 0)
                 {
                     reportWindow.Show();
-                        BrineLia.SyraRia.WindowMessages.DoWhileExit(reportWindow);
+                        BrineLia.BrabevelWPF.WindowMessages.DoWhileExit(reportWindow);
                 }
                 else
                     reportWindow.ShowDialog();
@@ -92,8 +94,11 @@ namespace ORV
       return (object) null;
     }
 
+    private ORVWindow _window;
+
     public void Close()
     {
+      _window?.Close();
     }
   }
 }

@@ -3,6 +3,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using BrineLia;
 
 namespace ORV
@@ -48,6 +50,9 @@ namespace ORV
 
         public void CopyContent_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            var bmp = new RenderTargetBitmap((int)ucChart3d.ActualWidth, (int)ucChart3d.ActualHeight, 96, 96, PixelFormats.Pbgra32);
+            bmp.Render((Visual)ucChart3d.Content);
+            Clipboard.SetImage(bmp);
         }
 
         public void SaveContent_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -75,6 +80,8 @@ namespace ORV
             {
                 vm.restore();
             }
+            else
+                vm.OnRebuidSurface(true);
         }
 
         private void AddSurface_Executed(object sender, ExecutedRoutedEventArgs e)

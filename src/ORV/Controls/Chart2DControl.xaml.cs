@@ -124,6 +124,7 @@ namespace ORV.Controls
             {
                 newItem.PropertyChanged += ModelOnPropertyChanged;
                 newItem.OrvVM.PropertyChanged += ORVViewModel_PropertyChanged;
+                this.plotView.Model = newItem.Model;
             }
         }
         void ORVViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)

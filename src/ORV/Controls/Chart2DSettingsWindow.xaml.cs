@@ -1,5 +1,6 @@
 using ORV.Properties;
 using BrineLia.SyraRia;
+using BrineLia.BrabevelWPF;
 using System;
 using System.Linq;
 using System.Windows;

@@ -25,9 +25,8 @@ using OxyPlot.Wpf;
 using OxyPlotExtensions.Model;
 using ProductPathInfo;
 using BrineLia;
-using Galdenia.Simples.WPF;
-using LineSeries = OxyPlot.Series.LineSeries;
-using LinearAxis = OxyPlot.Axes.LinearAxis;
+using LineSeries = OxyPlotExtensions.ExtLineSeries;
+using LinearAxis = OxyPlotExtensions.ExtLinearAxis;
 using Series = OxyPlot.Series.Series;
 
 namespace ORV.Controls {
@@ -143,7 +142,7 @@ namespace ORV.Controls {
                                                             ToolTip = Resources.Oxy_toolTip,
                                                             MarkerType = MarkerType.None,
                                                             MarkerFill = Colors.Black.ToOxyColor(),
-                                                            Smooth = FuncSelector.IsSmooth,
+                                                            InterpolationAlgorithm = FuncSelector.IsSmooth ? InterpolationAlgorithms.CanonicalSpline : null,
                                                             MaxCountMarkers = 20,
                                                             CustomTrackerInfo = CustomTrackerInfo,
                                                             CanTrackerInterpolatePoints = false
@@ -163,7 +162,7 @@ namespace ORV.Controls {
                                                             ToolTip = Resources.Oxy_toolTip,
                                                             MarkerType = MarkerType.None,
                                                             MarkerFill = Colors.Black.ToOxyColor(),
-                                                            Smooth = FuncSelector.IsSmooth,
+                                                            InterpolationAlgorithm = FuncSelector.IsSmooth ? InterpolationAlgorithms.CanonicalSpline : null,
                                                             MaxCountMarkers = 20,
                                                             CustomTrackerInfo = CustomTrackerInfo,
                                                             CanTrackerInterpolatePoints = false
@@ -360,7 +359,7 @@ namespace ORV.Controls {
             }
         }
 
-        private OxyPlot.Axes.LinearAxis createDefaultYAxis() {
+        private LinearAxis createDefaultYAxis() {
             return new LinearAxis {
                                               Key = FuncSelector.Count.ToString(),
                                               Title = "",
@@ -801,7 +800,7 @@ namespace ORV.Controls {
             }
         }
         public bool IsChartsViewDefault {
-            get { return Model.Axes.Any(a => !a.IsViewDefault); }
+            get { return Model.Axes.OfType<LinearAxis>().Any(a => !a.IsViewDefault); }
         }
 
         /// <summary>
@@ -1138,7 +1137,7 @@ namespace ORV.Controls {
                     if (parent == null || !rendersCombo.ContainsKey(parent)) {
                         var temp = new ComboBox {
                             Height = 21,
-                            VerticalAlignment = VerticalAlignment.Center,
+                            VerticalAlignment = System.Windows.VerticalAlignment.Center,
                             Name = "CmbXAxis",
                         };
                         temp.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("Inputs") {
@@ -1341,7 +1340,7 @@ namespace ORV.Controls {
             foreach (var s in Model.Series) {
                 var series = s as LineSeries;
                 if (series != null) {
-                    series.Smooth = FuncSelector.IsSmooth;
+                    series.InterpolationAlgorithm = FuncSelector.IsSmooth ? InterpolationAlgorithms.CanonicalSpline : null;
                 }
             }
             Model.InvalidatePlot(false);

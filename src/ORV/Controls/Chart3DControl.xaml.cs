@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Shapes;
 using ORV.Chart3D;
-using Visualizer.Chart3D.GUI;
 
 namespace ORV.Controls
 {

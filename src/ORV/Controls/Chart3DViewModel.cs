@@ -142,6 +142,19 @@ namespace ORV.Controls
         {
             if (SelectedFunctionIndex >= 0)
             {
+                _maker.Clear();
+                _fullRange.resetMinMax();
+                for (int k = 0; IsValidAxisSelect && k < surfacesSettings.Count; k++)
+                {
+                    var selector = (NoAxisInputSelector)surfacesInputSettings[k];
+                    var settings = surfacesSettings[k];
+                    ISurfaceCreator maker = new PlainSurfaceMaker(selector, selector.ORData, _fIdx, settings.ColoringType, _xInp, _yInp);
+                    settings.IsSurfaceAvaible = ((SurfaceMaker)maker).IsFullData;
+                    if (settings.SurfaceType != ESurfaceType.ePlain)
+                        maker = new Chart3D.ScatteredSurfaceMaker(selector, selector.ORData, _fIdx, settings.FigureColor, settings.FigureSize, _xInp, _yInp);
+                    _fullRange.update(maker.Range);
+                    _maker.Add(maker);
+                }
                 if (is_notify_model)
                 {
                     OnPropertyChanged(() => "Model");

@@ -15,6 +15,7 @@ namespace ORV.Controls
         protected NoAxisInputSelector selector;
         protected IORData data;
         protected bool isFullData; // false если не все углы имеют значения
+        public bool IsFullData { get { return isFullData; } }
 
         public Vertex3D[] m_vertices;
 

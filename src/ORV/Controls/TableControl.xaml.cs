@@ -225,6 +225,8 @@ namespace ORV.Controls
 						Func<SortDescription, bool> predicate2 = (SortDescription sc) => sc.PropertyName.Contains(this.grid.CustomDgv.Columns[i].HeaderText);
 						headerCell.SortGlyphDirection = ((sortDescriptions2.Single(predicate2).Direction == ListSortDirection.Ascending) ? SortOrder.Ascending : SortOrder.Descending);
 					}
+					else
+						this.grid.CustomDgv.Columns[i].HeaderCell.SortGlyphDirection = SortOrder.None;
 				}
 			}
 		}
@@ -382,7 +384,6 @@ namespace ORV.Controls
 				return;
 			}
 			this.grid.SuspendLayout();
-			StringBuilder stringBuilder = new StringBuilder();
 			ICollectionView collectionView = CollectionViewSource.GetDefaultView(tableViewDataContext.View);
 			if (collectionView != null && collectionView.SortDescriptions.Any<SortDescription>())
 			{
@@ -421,7 +422,6 @@ namespace ORV.Controls
 			{
 				collectionView.SortDescriptions.Add(new SortDescription(dGV.Columns[e.ColumnIndex].HeaderText, ListSortDirection.Ascending));
 			}
-			tableViewDataContext.View.Sort = stringBuilder.ToString();
 			for (int j = 0; j < dGV.Columns.Count; j++)
 			{
 				SortDescriptionCollection sortDescriptions = collectionView.SortDescriptions;
@@ -433,6 +433,8 @@ namespace ORV.Controls
 					Func<SortDescription, bool> predicate2 = (SortDescription sc) => sc.PropertyName.Contains(dGV.Columns[j].HeaderText);
 					headerCell.SortGlyphDirection = ((sortDescriptions2.Single(predicate2).Direction == ListSortDirection.Ascending) ? SortOrder.Ascending : SortOrder.Descending);
 				}
+				else
+					dGV.Columns[j].HeaderCell.SortGlyphDirection = SortOrder.None;
 			}
 			tableViewDataContext.TableInfoObj.SortHeaders.Clear();
 			foreach (SortDescription sortDescription4 in collectionView.SortDescriptions)

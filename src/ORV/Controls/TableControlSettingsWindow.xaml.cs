@@ -93,7 +93,7 @@ namespace ORV.Controls
         public TableControlSettingsWindow()
         {
             InitializeComponent();
-            BrineLia.SyraRia.ButtonsHidder.CreateHidder(this as Window);
+            BrineLia.BrabevelWPF.ButtonsHidder.CreateHidder(this as Window);
             InitHelper();
             Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(System.Drawing.SystemColors.ButtonFace.A,
                                             System.Drawing.SystemColors.ButtonFace.R,

@@ -22,7 +22,11 @@ namespace ORV.Controls.Chart2D
 
         private void Border_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-
+            var vm = DataContext as Chart2DViewModel;
+            var series = ((FrameworkElement)sender).DataContext as OxyPlot.Series.Series;
+            if (vm == null || series == null) return;
+            vm.SelectedYAxisFunc = vm.Model.Series.IndexOf(series);
+            e.Handled = true;
         }
     }
 }

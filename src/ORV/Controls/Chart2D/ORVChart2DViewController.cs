@@ -2,7 +2,7 @@ using OxyPlot;
 
 namespace ORV.Controls.Chart2D
 {
-    public class ORVChart2DViewController : BrineLia.SyraRia.Chart2DViewController
+    public class ORVChart2DViewController : BrineLia.BrabevelWPF.Chart2DViewController
     {
         /// <summary>
         /// It is used by InTradeViewerViewModel and RecoveryLeaksViewModel to restore Chart original state.

@@ -15,6 +15,7 @@ using System.Windows.Media;
 using ORV.Properties;
 using BrineLia;
 using BrineLia.SyraRia;
+using BrineLia.BrabevelWPF;
 using Screen = System.Windows.Forms.Screen;
 
 namespace ORV.Controls.Chart3D_LightningChart

@@ -16,10 +16,8 @@ namespace ORV.Controls.Chart3D_LightningChart {
     using Arction.Wpf.Charting.Colorbands;
     using Arction.Wpf.Charting.Palettes;
     using Arction.Wpf.Charting.Series3D;
-    using ORV.Controls.TabData;
     using ORV.Properties;
     using Microsoft.Win32;
-    using NLog;
     using System.Linq.Expressions;
 
     public class Chart3DLightningChartVM : Chart3DViewModel {
@@ -614,6 +612,28 @@ namespace ORV.Controls.Chart3D_LightningChart {
 
         public override void backUp() {
             backupState = StateLightning;
+        }
+
+        // The base state carries the old chart's selection; a detached window gets this chart's one.
+        public new bool SaveState(string file_name) {
+            try {
+                using (var fs = new System.IO.FileStream(file_name, System.IO.FileMode.Create)) {
+                    new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(fs, StateLightning);
+                    return true;
+                }
+            } catch (Exception) {
+                return false;
+            }
+        }
+
+        public new bool LoadState(string file_name) {
+            if (!base.LoadState(file_name)) {
+                return false;
+            }
+            SelectedFunc = SelectedFunctionIndex;
+            SelectedInputNames1 = Inputs[SelectedAxisXInput];
+            SelectedInputNames2 = Inputs[SelectedAxisYInput];
+            return true;
         }
 
         public override void restore() {

@@ -13,7 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using BrineLia;
-using BrineLia.BrabevelWPF;
+using BrineLia.SyraRia;
 
 namespace ORV.Controls.Chart3D_LightningChart
 {

@@ -4,7 +4,6 @@ using Arction.Wpf.Charting.Axes;
 using Arction.Wpf.Charting.SeriesXY;
 using Arction.Wpf.Charting.Series3D;
 using Arction.Wpf.Charting.Views.View3D;
-using OSystem;
 using ORV.Controls;
 using ORV.OResultData;
 using BrineLia;
@@ -22,8 +21,6 @@ using System.Diagnostics;
 using Arction.Wpf.Charting.Titles;
 using VisualLibrary;
 using Microsoft.Win32;
-using BrineLia.NetStgParsing.ModelData.ParserProps;
-using BrineLia.SubHeaders.M2Records;
 using System.IO;
 
 namespace ORV.Controls.Chart3D_LightningChart
@@ -281,6 +278,7 @@ namespace ORV.Controls.Chart3D_LightningChart
             bmp.BeginInit();
             MemoryStream mem = new MemoryStream();
             chartControl.SaveToStream(mem);
+            mem.Position = 0;
             bmp.StreamSource = mem;
             bmp.EndInit();
             return bmp;
@@ -408,7 +406,7 @@ namespace ORV.Controls.Chart3D_LightningChart
 
             // определение уровня воды
             m_waterSurface.ContourPalette.Type = PaletteType.Gradient;
-            var newWaterValue = chartControl.View3D.YAxisPrimary3D.Maximum - (chartControl.View3D.YAxisPrimary3D.Maximum - chartControl.View3D.YAxisPrimary3D.Minimum) / 2;
+            var newWaterValue = chartControl.View3D.YAxisPrimary3D.Minimum + (chartControl.View3D.YAxisPrimary3D.Maximum - chartControl.View3D.YAxisPrimary3D.Minimum) * (dContext != null ? dContext.WaterLevelAltitudePosition : 0.5);
             m_waterSurface.InitialValue = newWaterValue;
             waterSlide.Minimum = chartControl.View3D.YAxisPrimary3D.Minimum + 0.001;
             waterSlide.Maximum = chartControl.View3D.YAxisPrimary3D.Maximum - 0.001;
@@ -464,7 +462,7 @@ namespace ORV.Controls.Chart3D_LightningChart
                     return;
                 }
 
-                foreach (var item in _modeRenderes)
+                foreach (var item in _modeRenderes.ToList())
                 {
                     if (item.Value == false)
                     {
@@ -627,6 +625,10 @@ namespace ORV.Controls.Chart3D_LightningChart
                 chartControl.BeginUpdate();
                 m_waterSurface.InitialValue = e.NewValue;
                 chartControl.EndUpdate();
+                // SliderValue keeps the level as thousandths of the function axis, as the state saves it
+                var axis = chartControl.View3D.YAxisPrimary3D;
+                if (DataContext is Chart3DLightningChartVM dContext && dContext.OrvVM != null)
+                    dContext.OrvVM.SliderValue = (int)Math.Round((e.NewValue - axis.Minimum) / (axis.Maximum - axis.Minimum) * 1000);
             }
         }
 
