@@ -1046,7 +1046,7 @@ namespace ORV
                     try
                     {
                             var tmpFile = Utils.TempFileName;
-                            SaveAsFormatReport(tmpFile);
+                            SaveAsORS(tmpFile);
 
                             Process proc = new Process();
                             proc.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "\\" + "OR3DVisualizer.exe";

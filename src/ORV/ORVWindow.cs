@@ -304,7 +304,7 @@ namespace ORV
 
             string tempFile = Utils.TempFileName;
             
-            model.SaveAsFormatReport(tempFile);
+            model.SaveAsORS(tempFile);
             
             Process process = new Process
                               {

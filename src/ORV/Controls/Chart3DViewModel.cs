@@ -551,7 +551,7 @@ namespace ORV.Controls
 					string orsFileName;
 					IORData new_data = Factory.createORData(fname, out is_temp_orsFile, out orsFileName);
 					if (new_data == null)
-						throw new Exception(Resources.FileNotLoaded);
+						throw new Exception(string.Format(Resources.FileNotLoaded, fname));
 					NoAxisInputSelector NewInputSelector = LoadInputs(new_data);
 					if (NewInputSelector == null) 
 						return;
@@ -685,7 +685,7 @@ namespace ORV.Controls
                     string orsFileName;
                     IORData new_data = Factory.createORData(state.ORSFileName, out is_temp_orsFile, out orsFileName);
                     if (new_data == null)
-                        throw new Exception(Resources.FileNotLoaded);
+                        throw new Exception(string.Format(Resources.FileNotLoaded, state.ORSFileName));
                     NoAxisInputSelector NewInputSelector = LoadInputs(new_data);
                     if (NewInputSelector == null)
                         return;
