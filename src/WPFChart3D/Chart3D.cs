@@ -13,7 +13,6 @@ namespace WPFChart3D
 
         protected Vertex3D[] m_vertices = new Vertex3D[0];
 
-        public void SetDataNo(int nSize) { m_vertices = new Vertex3D[nSize]; }
 
         public int GetDataNo() { return m_vertices.Length; }
 
