@@ -102,8 +102,6 @@ namespace WPFControls
 
 			CustomViewPosition = customViewPosition;
 			CustomView = customView;
-			// The XAML bindings resolve against this window's own properties.
-			DataContext = this;
 			MessageBoxText = messageBoxText;
 			_icon = icon;
 			Caption = caption;
@@ -249,6 +247,8 @@ namespace WPFControls
 					CtrlScrollContent.Visibility = Visibility.Collapsed;
 				}
 			}
+			// The XAML bindings resolve against this window's own properties.
+			DataContext = this;
 		}
 
 		/// <summary>

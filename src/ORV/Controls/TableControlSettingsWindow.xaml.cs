@@ -171,6 +171,7 @@ namespace ORV.Controls
             var header = (DataContext as TableSettingsVM).TableInfoObj.
                                 SortHeaders.Where(item => item.Name == sName).First();
             (DataContext as TableSettingsVM).TableInfoObj.SortHeaders.Remove(header);
+            (DataContext as TableSettingsVM).UpdateCombo();
             lstSort.Items.Refresh();
         }
 
