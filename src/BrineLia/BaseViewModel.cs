@@ -6,11 +6,8 @@ namespace BrineLia
 {
     public class BaseViewModel : Notify, IDisposable
     {
-        private readonly Window _view;
-
         protected BaseViewModel(Window view)
         {
-            _view = view;
         }
 
         public virtual void Dispose()

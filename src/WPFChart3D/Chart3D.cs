@@ -13,7 +13,6 @@ namespace WPFChart3D
 
         protected Vertex3D[] m_vertices = new Vertex3D[0];
 
-
         public int GetDataNo() { return m_vertices.Length; }
 
         public abstract void Select(ViewportRect rect, TransformMatrix matrix, Viewport3D viewport3d);

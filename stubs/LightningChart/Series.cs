@@ -27,7 +27,6 @@ namespace Arction.Wpf.Charting.Series3D
 
     public class MouseTraceCellChangedEventArgs : EventArgs
     {
-        public MouseTraceCellChangedEventArgs(SurfaceSeries3DBase series, int newColumn, int newRow) { Series = series; NewColumn = newColumn; NewRow = newRow; }
         public SurfaceSeries3DBase Series { get; }
         public int NewColumn { get; }
         public int NewRow { get; }
@@ -38,7 +37,7 @@ namespace Arction.Wpf.Charting.Series3D
         public delegate void MouseTraceCellChangedEventHandler(object sender, MouseTraceCellChangedEventArgs e);
         public event MouseTraceCellChangedEventHandler MouseTraceCellChanged;
 
-                public object Tag { get; set; }
+        public object Tag { get; set; }
         public ChartTitle Title { get; } = new ChartTitle();
         public bool MouseInteraction { get; set; } = true;
         public Material3D Material { get; } = new Material3D();
@@ -72,7 +71,7 @@ namespace Arction.Wpf.Charting.Series3D
 
     public class SurfaceMeshSeries3D : SurfaceSeries3DBase
     {
-        public SurfaceMeshSeries3D(View3D view, Axis3DBinding xAxis, Axis3DBinding yAxis, Axis3DBinding zAxis)  { }
+        public SurfaceMeshSeries3D(View3D view, Axis3DBinding xAxis, Axis3DBinding yAxis, Axis3DBinding zAxis) { }
     }
 
     public class PointLineSeries3D : IDisposable
@@ -119,10 +118,7 @@ namespace Arction.Wpf.Charting.Markers
 
     public class PointSize3D
     {
-        public double Width { get; private set; }
-        public double Height { get; private set; }
-        public double Depth { get; private set; }
-        public void SetValues(double width, double height, double depth) { Width = width; Height = height; Depth = depth; }
+        public void SetValues(double width, double height, double depth) { }
     }
 
     public class PointStyle3D

@@ -20,8 +20,7 @@ namespace Arction.Wpf.Charting.Views.View3D
     public class WallBase
     {
         public Material3D Material { get; } = new Material3D();
-        public Color GridStripColor1 { get; private set; }
-        public void SetGridStripColor1(Color color) { GridStripColor1 = color; }
+        public void SetGridStripColor1(Color color) { }
         public bool AutoHide { get; set; }
         public bool Visible { get; set; } = true;
     }
@@ -91,7 +90,6 @@ namespace Arction.Wpf.Charting.Axes
 
     public class FormatValueLabelEventArgs : EventArgs
     {
-        public FormatValueLabelEventArgs(double value) { Value = value; }
         public double Value { get; }
     }
 
