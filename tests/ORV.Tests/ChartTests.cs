@@ -12,21 +12,18 @@ using ORV.OResultData;
 using OxyPlot;
 using Xunit;
 
-public class ChartTests : IDisposable
+public class ChartTests : TempFiles
 {
     /// <summary>Net Profit and Drawdown over inputs A (1..4) and B (10, 20); the run A=3, B=20 is missing.</summary>
     const string Ors = "PARTIAL_DATA\nNet Profit|Drawdown\nA|B\nS|S\n1|-1|1|10\n2|-2|2|10\n3|-3|3|10\n4|-4|4|10\n5|-5|1|20\n6|-6|2|20\n8|-8|4|20\n";
-    readonly string _dir = Directory.CreateTempSubdirectory("orv").FullName;
     readonly IORData _data;
 
     public ChartTests()
     {
-        var path = Path.Combine(_dir, "a.ors");
-        File.WriteAllText(path, Ors.Replace('|', '\t'));
-        _data = Factory.createORData(path, out _, out _);
+        _data = Factory.createORData(Write("a.ors", Ors), out _, out _);
     }
 
-    public void Dispose() { _data.Dispose(); Directory.Delete(_dir, true); }
+    public override void Dispose() { _data.Dispose(); base.Dispose(); }
 
     NoAxisInputSelector Inputs() => new NoAxisInputSelector { ORData = _data };
     FuncSelector Funcs() => new FuncSelector { ORData = _data };

@@ -8,20 +8,10 @@ using ORV.OResultData;
 using ORV.Properties;
 using Xunit;
 
-public class ResultDataTests : IDisposable
+public class ResultDataTests : TempFiles
 {
     const string Ors = "{0}\nNet Profit|Max/Drawdown\nLength|Length|Fast\nMA LE|MA LE|MA SE\n1500.5|-300|10|20|0.1\n-0.25|0|10|30|0.2\n";
     const string FullRows = "10 1,10 2,10 2.5,20 1,20 2,20 2.5";
-    readonly string _dir = Directory.CreateTempSubdirectory("orv").FullName;
-
-    public void Dispose() => Directory.Delete(_dir, true);
-
-    string Write(string name, string text)
-    {
-        var path = Path.Combine(_dir, name);
-        File.WriteAllText(path, text.Replace('|', '\t'));
-        return path;
-    }
 
     /// <summary>Two optimised inputs, Length 10..20 step 10 and Length 1..2.5 step 1 (2.5 off the steps), of two signals "MA";
     /// a third input is optimisable but not user-editable. Each run "a b" becomes a row: its index, then a and b.</summary>

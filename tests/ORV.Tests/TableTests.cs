@@ -13,11 +13,8 @@ using ORV.OResultData;
 using ORV.Properties;
 using Xunit;
 
-public class TableTests : IDisposable
+public class TableTests : TempFiles
 {
-    readonly string _dir = Directory.CreateTempSubdirectory("orv").FullName;
-
-    public void Dispose() => Directory.Delete(_dir, true);
 
     static TableInfo Columns(params (string name, int index)[] columns)
     {
@@ -32,8 +29,7 @@ public class TableTests : IDisposable
     [Fact]
     public void FromORSData_GivesRowIdThenFunctionAndInputColumnsInDataRowOrder()
     {
-        var path = Path.Combine(_dir, "a.ors");
-        File.WriteAllText(path, "FULL_DATA\nNet Profit\tMax/Drawdown\nLength\tLength\nMA\tMA\n20.5\t-3\t10\t1\n-1\t0\t20\t2\n7\t-1\t30\t3\n");
+        var path = Write("a.ors", "FULL_DATA\nNet Profit\tMax/Drawdown\nLength\tLength\nMA\tMA\n20.5\t-3\t10\t1\n-1\t0\t20\t2\n7\t-1\t30\t3\n");
         using var data = Factory.createORData(path, out _, out _);
         using var context = TableViewDataContext.FromORSData(data, null);
         var table = context.View.Table;

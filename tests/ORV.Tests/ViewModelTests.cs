@@ -11,11 +11,8 @@ using ORV.OResultData;
 using ORV.Properties;
 using Xunit;
 
-public class ViewModelTests : IDisposable
+public class ViewModelTests : TempFiles
 {
-    readonly string _dir = Directory.CreateTempSubdirectory("orv").FullName;
-
-    public void Dispose() => Directory.Delete(_dir, true);
 
     /// <summary>A model as FromFile leaves it, made without its constructor, which needs WPF.</summary>
     static ORVViewModel Model(string field, object value)
@@ -46,11 +43,8 @@ public class ViewModelTests : IDisposable
     [InlineData("a.MCReport", "[MCReport/Criterion]\nName=Net Profit\nType=eCFT_Greater\n[MCReport/Results]\nCaption_0=Net Profit\nCaption_1=Length\nInputColumns=1\nRow_0=5\t10\nRow_1=6\t20\n", "[MCReport")]
     public void SaveAsFormatReport_WritesTheReportsOwnFormatOverAnOldFile(string name, string text, string start)
     {
-        var path = Path.Combine(_dir, name);
-        File.WriteAllText(path, text);
-        using var data = Factory.createORData(path, out _, out _);
-        var copy = Path.Combine(_dir, "copy");
-        File.WriteAllText(copy, "old");
+        using var data = Factory.createORData(Write(name, text), out _, out _);
+        var copy = Write("copy", "old");
         Model("_data", data).SaveAsFormatReport(copy);
         Assert.StartsWith(start, File.ReadAllText(copy));
         File.Move(copy, copy + Path.GetExtension(name));
