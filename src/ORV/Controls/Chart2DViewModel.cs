@@ -250,6 +250,7 @@ namespace ORV.Controls {
                 }
 
                 FillGradientColor(false);
+                OnPropertyChanged(() => ActualSeries);
             }
             else {
                 for (int i = 0; i < Model.Series.Count; i++) {

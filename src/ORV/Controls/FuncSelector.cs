@@ -101,7 +101,7 @@ namespace ORV.Controls
         public int SelectedSingleFunc { get; set; }
 
         /// <summary>The most series the single-function view draws at once.</summary>
-        public int SingleFuncMaxCountView { get { return 10; } }
+        public int SingleFuncMaxCountView { get { return 5000; } }
 
         public int FirstVisibleFuncIndex { get { return _funcs.FindIndex(f => f.IsVisible); } }
 

@@ -207,6 +207,7 @@ namespace ORV.Controls
         {
             var DC = DataContext as TableSettingsVM;
             DC.TableInfoObj.SortHeaders.Clear();
+            DC.UpdateCombo();
             lstSort.Items.Refresh();
             DC.HaveItems = true;
         }
