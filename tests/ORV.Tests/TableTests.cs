@@ -113,6 +113,7 @@ public class TableTests : TempFiles
         column.SelectedRangeIndex = 4;
         Assert.Equal(EDigitFormatType.D4, column.CountSimbols);
         column.SelectedRangeIndex = 99;
+        column.SelectedRangeIndex = -1; // a bound list clearing its selection
         Assert.Equal(EDigitFormatType.D4, column.CountSimbols);
         Assert.Equal("1.5000", column.GetValueToStringFormat(1.5).Replace(',', '.'));
         column.CountSimbols = EDigitFormatType.Auto;

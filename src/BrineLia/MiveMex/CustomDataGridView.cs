@@ -100,6 +100,7 @@ namespace BrineLia.MiveMex
             Bitmap croppedBitmap = new Bitmap(rect.Width, rect.Height);
             using (Graphics g = Graphics.FromImage(croppedBitmap))
                 g.DrawImage(grdBmp, 0, 0, rect, GraphicsUnit.Pixel);
+            grdBmp.Dispose();
             return croppedBitmap;
         } 
 
@@ -153,6 +154,7 @@ namespace BrineLia.MiveMex
                 this.MouseDownPoint = Point.Empty;
                 this.MouseMoveDownCellCorrectPoint = Point.Empty;
                 this.MouseDownColumnIndex = -1;
+                this.MouseDownColumnImage?.Dispose();
                 this.MouseDownColumnImage = null;
             }
             catch (Exception)
@@ -200,6 +202,9 @@ namespace BrineLia.MiveMex
                     font = new Font(this.Font.FontFamily, this.Font.Size, FontStyle.Bold);
                 }
                 e.Graphics.DrawString(rowIdx, font, SystemBrushes.ControlText, headerBounds, centerFormat);
+                centerFormat.Dispose();
+                if (font != this.Font)
+                    font.Dispose();
             }
         }
 

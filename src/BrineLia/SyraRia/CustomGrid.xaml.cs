@@ -128,13 +128,14 @@ namespace BrineLia.SyraRia {
 			customGrid.CustomDgv.DefaultCellStyle.SelectionForeColor = System.Drawing.Color.Black;
 			customGrid.CustomDgv.DefaultCellStyle.SelectionBackColor = System.Drawing.Color.White;
 			customGrid.CustomDgv.RowHeadersDefaultCellStyle.SelectionBackColor = System.Drawing.Color.White;
+			if(customHeaderGrid == null) return;
 			customHeaderGrid.CustomDgv.Resize += new EventHandler(customGrid.DependentCustomDgv_Resize);
 			customHeaderGrid.CustomDgv.ColumnWidthChanged += new DataGridViewColumnEventHandler(customGrid.DependentCustomDgv_Resize);
 			customHeaderGrid.CustomHorizontalScroll.ValueChanged += new RoutedPropertyChangedEventHandler<double>(customGrid.CustomHorizontalScroll_ValueChanged);
 		}
 		private void CustomHorizontalScroll_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e) {
 			try {
-				if((int)Math.Round(e.NewValue) != CustomDgv.HorizontalScrollingOffset) {
+				if((int)Math.Round(e.NewValue * 100D) != CustomDgv.HorizontalScrollingOffset) {
 					CustomHorizontalScroll.Value = e.NewValue;
 					CustomDgv.HorizontalScrollingOffset = (int)Math.Round(e.NewValue * 100D);
 				}
@@ -326,8 +327,8 @@ namespace BrineLia.SyraRia {
 			DataGridView customDgv = sender as DataGridView;
 			if(e.ScrollOrientation == ScrollOrientation.VerticalScroll && (int)CustomVerticalScroll.Value != customDgv.FirstDisplayedScrollingRowIndex) {
 				CustomVerticalScroll.Value = customDgv.FirstDisplayedScrollingRowIndex;
-			}else if(e.ScrollOrientation == ScrollOrientation.HorizontalScroll && (int)Math.Round(CustomHorizontalScroll.Value) != customDgv.HorizontalScrollingOffset) {
-				CustomHorizontalScroll_Scroll(customDgv, new System.Windows.Controls.Primitives.ScrollEventArgs(System.Windows.Controls.Primitives.ScrollEventType.ThumbTrack, CustomHorizontalScroll.Value));
+			}else if(e.ScrollOrientation == ScrollOrientation.HorizontalScroll && (int)Math.Round(CustomHorizontalScroll.Value * 100D) != customDgv.HorizontalScrollingOffset) {
+				CustomHorizontalScroll.Value = customDgv.HorizontalScrollingOffset / 100D;
 			}
 		}
 

@@ -36,7 +36,7 @@ namespace ORV.Controls
 					if (!(dataGridViewColumn.HeaderText == TableViewDataContext.sRowID))
 					{
 						List<SortHeader> sortHeadersDefault = tableInfoObj.SortHeadersDefault;
-						Func<SortHeader, bool> selector = (SortHeader item) => dataGridViewColumn.HeaderText.ToString().Contains(item.Name);
+						Func<SortHeader, bool> selector = (SortHeader item) => dataGridViewColumn.HeaderText.ToString().Equals(item.Name);
 						SortHeader sortHeader = sortHeadersDefault.SingleOrDefault(selector);
 						if (sortHeader != null)
 						{
@@ -95,7 +95,7 @@ namespace ORV.Controls
 						string sColumnName = dataGridViewColumn.HeaderText.ToString();
 						bool visible = dataGridViewColumn.Visible;
 						IEnumerable<ItemSelector> showColumns = tableInfoObj.ShowColumns;
-						Func<ItemSelector, bool> predicate = (ItemSelector item) => sColumnName.Contains(item.Name);
+						Func<ItemSelector, bool> predicate = (ItemSelector item) => sColumnName.Equals(item.Name);
 						ItemSelector itemSelector = showColumns.Where(predicate).FirstOrDefault<ItemSelector>();
 						if (itemSelector == null)
 						{
@@ -201,7 +201,7 @@ namespace ORV.Controls
 					{
 						if (!(dataGridViewColumn.HeaderText == TableViewDataContext.sRowID))
 						{
-							flag = dataGridViewColumn.HeaderText.ToString().Contains(sortHeader2.Name);
+							flag = dataGridViewColumn.HeaderText.ToString().Equals(sortHeader2.Name);
 							if (flag)
 							{
 								break;
@@ -217,12 +217,12 @@ namespace ORV.Controls
 				for (int i = 0; i < this.grid.CustomDgv.Columns.Count; i++)
 				{
 					SortDescriptionCollection sortDescriptions = collectionView.SortDescriptions;
-					Func<SortDescription, bool> predicate = (SortDescription sortCol) => sortCol.PropertyName.Contains(this.grid.CustomDgv.Columns[i].HeaderText);
+					Func<SortDescription, bool> predicate = (SortDescription sortCol) => sortCol.PropertyName.Equals(this.grid.CustomDgv.Columns[i].HeaderText);
 					if (sortDescriptions.Any(predicate))
 					{
 						DataGridViewColumnHeaderCell headerCell = this.grid.CustomDgv.Columns[i].HeaderCell;
 						SortDescriptionCollection sortDescriptions2 = collectionView.SortDescriptions;
-						Func<SortDescription, bool> predicate2 = (SortDescription sc) => sc.PropertyName.Contains(this.grid.CustomDgv.Columns[i].HeaderText);
+						Func<SortDescription, bool> predicate2 = (SortDescription sc) => sc.PropertyName.Equals(this.grid.CustomDgv.Columns[i].HeaderText);
 						headerCell.SortGlyphDirection = ((sortDescriptions2.Single(predicate2).Direction == ListSortDirection.Ascending) ? SortOrder.Ascending : SortOrder.Descending);
 					}
 					else
@@ -291,7 +291,7 @@ namespace ORV.Controls
 					return;
 				}
 				TableInfo tableInfoObj = (base.DataContext as TableViewDataContext).TableInfoObj;
-				ItemSelector itemSelector = tableInfoObj.ShowColumns.Where((ItemSelector item) => sHeader.Contains(item.Name)).FirstOrDefault<ItemSelector>();
+				ItemSelector itemSelector = tableInfoObj.ShowColumns.Where((ItemSelector item) => sHeader.Equals(item.Name)).FirstOrDefault<ItemSelector>();
 				if (itemSelector == null)
 				{
 					itemSelector = new ItemSelector
@@ -393,7 +393,7 @@ namespace ORV.Controls
 					if ((Keyboard.Modifiers & ModifierKeys.Shift) != ModifierKeys.Shift)
 					{
 						SortDescription sortDescription = collectionView.SortDescriptions[i];
-						if (!sortDescription.PropertyName.Contains(dGV.Columns[e.ColumnIndex].HeaderText))
+						if (!sortDescription.PropertyName.Equals(dGV.Columns[e.ColumnIndex].HeaderText))
 						{
 							collectionView.SortDescriptions.RemoveAt(i);
 							i--;
@@ -401,7 +401,7 @@ namespace ORV.Controls
 						}
 					}
 					SortDescription sortDescription2 = collectionView.SortDescriptions[i];
-					if (sortDescription2.PropertyName.Contains(dGV.Columns[e.ColumnIndex].HeaderText))
+					if (sortDescription2.PropertyName.Equals(dGV.Columns[e.ColumnIndex].HeaderText))
 					{
 						SortDescription sortDescription3 = collectionView.SortDescriptions[i];
 						ListSortDirection direction = (sortDescription3.Direction == ListSortDirection.Ascending) ? ListSortDirection.Descending : ListSortDirection.Ascending;
@@ -425,12 +425,12 @@ namespace ORV.Controls
 			for (int j = 0; j < dGV.Columns.Count; j++)
 			{
 				SortDescriptionCollection sortDescriptions = collectionView.SortDescriptions;
-				Func<SortDescription, bool> predicate = (SortDescription sortCol) => sortCol.PropertyName.Contains(dGV.Columns[j].HeaderText);
+				Func<SortDescription, bool> predicate = (SortDescription sortCol) => sortCol.PropertyName.Equals(dGV.Columns[j].HeaderText);
 				if (sortDescriptions.Any(predicate))
 				{
 					DataGridViewColumnHeaderCell headerCell = dGV.Columns[j].HeaderCell;
 					SortDescriptionCollection sortDescriptions2 = collectionView.SortDescriptions;
-					Func<SortDescription, bool> predicate2 = (SortDescription sc) => sc.PropertyName.Contains(dGV.Columns[j].HeaderText);
+					Func<SortDescription, bool> predicate2 = (SortDescription sc) => sc.PropertyName.Equals(dGV.Columns[j].HeaderText);
 					headerCell.SortGlyphDirection = ((sortDescriptions2.Single(predicate2).Direction == ListSortDirection.Ascending) ? SortOrder.Ascending : SortOrder.Descending);
 				}
 				else

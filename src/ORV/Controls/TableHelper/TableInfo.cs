@@ -300,8 +300,8 @@ namespace ORV.Controls.TableHelper
         /// <summary>
         /// Maps CountSimbols to its position in Range and back. Example: for a "Net Profit" column
         /// Range is D0 to D6, so D2 reads as 2 and setting 4 selects D4. A format outside Range
-        /// reads as -1. An index past the end changes nothing and only re-raises the notification,
-        /// so bound views reread the current value.
+        /// reads as -1. An index outside Range, such as -1 from a list clearing its selection,
+        /// changes nothing and only re-raises the notification, so bound views reread the current value.
         /// </summary>
         public int SelectedRangeIndex
         {
@@ -313,7 +313,7 @@ namespace ORV.Controls.TableHelper
             }
             set
             {
-                if (Range != null && value < Range.Length)
+                if (Range != null && value >= 0 && value < Range.Length)
                 {
                     CountSimbols = Range[value];
                 }
