@@ -177,4 +177,32 @@ public class ChartTests : TempFiles
         Assert.Equal((1.0, 6.0, 5.0, 20.0), (full.xMin, full.xMax, full.yMin, full.yMax));
         Assert.Equal(1, Range(3, 1, 3, 2).XRange); // a flat axis still scales
     }
+
+    [Fact]
+    public void Chart2D_UnboundGestureIsNotHandledAndHoverSkipsNonLineSeries()
+    {
+        var controller = new BrineLia.BrabevelWPF.Chart2DViewController();
+        Assert.False(controller.HandleGesture(null, new OxyKeyGesture(OxyKey.Q), new OxyKeyEventArgs { Key = OxyKey.Q }));
+        // The plot model's OxyPlot half, made without its own constructor, which needs WPF; the unrendered plot area holds (0, 0).
+        var model = (OxyPlotExtensions.Model.ExtPlotModel)RuntimeHelpers.GetUninitializedObject(typeof(OxyPlotExtensions.Model.ExtPlotModel));
+        typeof(PlotModel).GetConstructor(Type.EmptyTypes).Invoke(model, null);
+        model.Series.Add(new OxyPlot.Series.ScatterSeries());
+        Assert.Null(model.GetSeriesFromPoint(new ScreenPoint(0, 0)));
+    }
+
+    [Theory]
+    [InlineData("_singleFuncDiapasonIndexStart", "ToolTipContentLower")]
+    [InlineData("_singleFuncDiapasonIndexStop", "ToolTipContentHigher")]
+    public void Chart2D_SwitchingToAnInputWithFewerValuesKeepsTheRangeSlidersInside(string field, string toolTip)
+    {
+        var model = (Chart2DViewModel)RuntimeHelpers.GetUninitializedObject(typeof(Chart2DViewModel));
+        void Set(string name, object value) => typeof(Chart2DViewModel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(model, value);
+        Set("_selectedSingleInput", 1);
+        Set("<InputSelector>k__BackingField", Inputs());
+        Set("<FuncSelector>k__BackingField", Funcs());
+        Set("_singleFuncDiapasonIndexStop", 1);
+        Set(field, 2); // an index of input A (4 values) left on switching to B (2 values)
+        typeof(Chart2DViewModel).GetMethod("onChangeInput", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(model, null);
+        Assert.Equal("20", typeof(Chart2DViewModel).GetProperty(toolTip).GetValue(model));
+    }
 }

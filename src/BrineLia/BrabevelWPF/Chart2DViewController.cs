@@ -45,7 +45,7 @@ namespace BrineLia.BrabevelWPF
                     handled = false;
                 }
             }
-            return handled;
+            return handled && commands.Length > 0;
         }
 
         /// <summary>

@@ -91,11 +91,11 @@ namespace ORV.Controls {
         private void onChangeInput() {
             OnPropertyChanged(() => SingleFuncMaxCountView);
             OnPropertyChanged(() => SingleFuncMaxCountViewSlider);
-            if (_singleFuncDiapasonIndexStart > SingleFuncMaxCountView) {
-                _singleFuncDiapasonIndexStart = SingleFuncMaxCountView;
+            if (_singleFuncDiapasonIndexStart > SingleFuncMaxCountViewSlider) {
+                _singleFuncDiapasonIndexStart = SingleFuncMaxCountViewSlider;
                 OnPropertyChanged(() => SingleFuncDiapasonIndexStart);
             }
-            if (_singleFuncDiapasonIndexStop == 0 || _singleFuncDiapasonIndexStop > SingleFuncMaxCountView) {
+            if (_singleFuncDiapasonIndexStop == 0 || _singleFuncDiapasonIndexStop >= SingleFuncMaxCountView) {
                 _singleFuncDiapasonIndexStop = SingleFuncMaxCountView - 1;
                 OnPropertyChanged(() => SingleFuncDiapasonIndexStop);
             }
@@ -285,7 +285,7 @@ namespace ORV.Controls {
              };
              var frm = new BinaryFormatter();
              try {
-                 using (Stream fs = new FileStream(file_name, FileMode.OpenOrCreate)) {
+                 using (Stream fs = new FileStream(file_name, FileMode.Create)) {
                      frm.Serialize(fs, state);
                  }
              } catch (Exception) {

@@ -71,7 +71,7 @@ namespace OxyPlotExtensions.Model
 			{
 				return null;
 			}
-			foreach (Series series in Series.Reverse().Where(s => s.IsVisible))
+			foreach (Series series in Series.Reverse().Where(s => s.IsVisible && s is DataPointSeries))
 			{
 				double currrentDistance = GetSeriesMinDistance(point, series as DataPointSeries);
 				if (currrentDistance != double.NaN)
