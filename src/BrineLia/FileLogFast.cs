@@ -14,7 +14,7 @@ namespace BrineLia {
                 if (!isNew && File.Exists(filename)) {
                     newFile.Append(File.ReadAllText(filename));
                 }
-            } catch (Exception) {
+            } catch (FileNotFoundException) {
 
             }
             newFile.AppendLine(String.Format("{0} {1}: {2}", DateTime.Now.ToShortDateString(), DateTime.Now.ToShortTimeString(), message));

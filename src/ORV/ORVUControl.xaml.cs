@@ -112,6 +112,7 @@ namespace ORV
                            {StartInfo ={FileName = AppDomain.CurrentDomain.BaseDirectory + "\\OR3DVisualizer.exe", 
                                Arguments = string.Format("\"{0}\"",path)}};
             proc.Start();
+            proc.Dispose();
         }
 
         private void AddSurface_Executed(object sender, ExecutedRoutedEventArgs e)

@@ -257,7 +257,7 @@ namespace ORV
             get
             {
                 double v = _slValue < 0 ? -_slValue : _slValue;
-                string text = Math.Round(_slValue, (int)Math.Floor(Math.Log10(v == 0 ? 1 : v))).ToString();
+                string text = Math.Round(_slValue, Math.Abs((int)Math.Floor(Math.Log10(v == 0 ? 1 : v)))).ToString();
                 return "Water Level position : " + text;
             }  
         }
@@ -761,6 +761,7 @@ namespace ORV
             proc.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "\\" + "ORVisualizer.exe";
             proc.StartInfo.Arguments = "\"" + filePath + "\" /3d /settings \"" + settings + "\"";
             proc.Start();    
+            proc.Dispose();
         }
 
         private void CreateChart2DWindow()
@@ -781,6 +782,7 @@ namespace ORV
             proc.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "\\" + "ORVisualizer.exe";
             proc.StartInfo.Arguments = "\"" + filePath + "\" /2d /settings \"" + settings + "\"";
             proc.Start(); 
+            proc.Dispose();
         }
         /**************************************************************************************/
         /**************************************************************************************/
@@ -1052,6 +1054,7 @@ namespace ORV
                             proc.StartInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + "\\" + "OR3DVisualizer.exe";
                             proc.StartInfo.Arguments = string.Format("\"{0}\"", tmpFile);
                             proc.Start();
+                            proc.Dispose();
                     }
                     catch (Exception ex)
                     {

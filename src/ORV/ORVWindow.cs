@@ -315,6 +315,7 @@ namespace ORV
                                   }
                               };
             process.Start();
+            process.Dispose();
         }
         private void Window_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {

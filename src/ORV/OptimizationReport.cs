@@ -64,11 +64,13 @@ namespace ORV
                 // The trace entry puts the message and the stack trace on either side of a
                 // carriage return.
                 Trace.TraceError(string.Format("{0}\r{1}", (object)ex.Message, (object)ex.StackTrace));
+                Utils.ReleaseComRef(optResults);
             }
             catch (System.Exception ex)
       {
                 MessageBox.Show(ex.Message, model != null ? model.Title : ProductPathInfo.ProductPathInfo.ProductName, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
                 Trace.TraceError(string.Format("{0}\r{1}", (object)ex.Message, (object)ex.StackTrace));
+                Utils.ReleaseComRef(optResults);
       }
     }
         

@@ -127,11 +127,21 @@ public class ResultDataTests : TempFiles
         Assert.Equal(Resources.BrokenReport, error);
     }
 
+    [Fact]
+    public void OpenUnreadableMcReportByName_TellsTheCaller()
+    {
+        Assert.Null(Factory.createORData(Write("c.MCReport", McReport(FullRows).Replace("eCFT_Greater", "Best")), out var isError, out var error));
+        Assert.True(isError);
+        Assert.NotEqual("", error);
+    }
+
     [Theory]
     [InlineData("1 2 3 1 2 3", false, false)] // even steps; the wrap back to the first value is no step
     [InlineData("10 20 25 10 20 25", false, false)] // the last step is smaller (stop off the steps)
     [InlineData("0 1 3", true, true)] // a larger step
     [InlineData("0 4 6 7", true, true)] // two different smaller steps
+    [InlineData("0 NaN 1 2", false, false)] // NaN counts as 0 after the first row
+    [InlineData("1.0000000000001 1.0000000000001 2 3", false, false)] // a repeated value that rounds to 1 is no step
     public void HollowDetection_OnLoadedData(string column, bool calcHollow, bool detectHollow)
     {
         using var data = Open(Write("h.ors", "FULL_DATA\nF\nX|Y\nS|S\n" + string.Concat(column.Split(' ').Select(x => $"0|{x}|5\n"))));
@@ -140,5 +150,14 @@ public class ResultDataTests : TempFiles
             detect.AddVal(data.Input[r, 0]);
         Assert.Equal(calcHollow, ((OResultDataBase)data).CalcIsDataContainsHollow());
         Assert.Equal(detectHollow, detect.CheckIsDataContainsHollow());
+    }
+
+    [Fact]
+    public void Normalize_MapsOntoTheActiveSeriesRange()
+    {
+        ValueSeria seria = new(), active = new();
+        foreach (var v in new double[] { 0, 5, 10 }) seria.Add(v);
+        active.Add(5); active.Add(25);
+        Assert.Equal(new double[] { 5, 15, 25 }, seria.Normalize(active));
     }
 }

@@ -34,8 +34,10 @@ namespace ORV.OResultData
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				isError = true;
+				error = e.Message;
 			}
 			return null;
 		}

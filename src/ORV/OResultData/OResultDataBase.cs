@@ -327,21 +327,20 @@ namespace ORV.OResultData
                         
                         for (int j = 1; j < i_rows; j++)
                         {
-                            // orig1 holds the last distinct value seen, so rows that repeat it
-                            // while other columns vary are passed over.
-                            if (orig1 != (decimal)this._inputs[j, i])
+                            prev_val=orig1;
+                            if (IsNormalizeDataToDetectHollow && !IsNormalizeData)
                             {
-                                prev_val=orig1;
-                                if (IsNormalizeDataToDetectHollow && !IsNormalizeData)
-                                {
-                                    orig1 = (decimal?)(double.IsNaN(this._inputs[j, i]) ? (decimal?)(0) : (decimal)Math.Round(this._inputs[j, i],
-                                        StringHelpers.GetStringFormatDoubleCountForValue(this._inputs[j, i], 0, 10, 0, null, true)));
-                                }
-                                else
-                                {
-                                    orig1 = (decimal?)(decimal)this._inputs[j, i];
-                                }
-
+                                orig1 = (decimal?)(double.IsNaN(this._inputs[j, i]) ? (decimal?)(0) : (decimal)Math.Round(this._inputs[j, i],
+                                    StringHelpers.GetStringFormatDoubleCountForValue(this._inputs[j, i], 0, 10, 0, null, true)));
+                            }
+                            else
+                            {
+                                orig1 = (decimal?)(decimal)this._inputs[j, i];
+                            }
+                            // Rows that repeat the last distinct value, after any rounding, while
+                            // other columns vary are passed over.
+                            if (orig1 != prev_val)
+                            {
                                 // diff_f is the column's first step and becomes the reference that
                                 // all later steps are measured against.
                                 if (diff_f==null)

@@ -86,6 +86,7 @@ namespace ORV.OResultData
 									}
 									else 
 									{
+										Utils.ReleaseComRef(inpContainer);
 										throw new Exception("Not parse inputs");
 									}
 								}

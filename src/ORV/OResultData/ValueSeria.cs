@@ -56,19 +56,19 @@ namespace ORV.OResultData
 		}
 
 		/// <summary>
-		/// Shifts by the difference of minimums, then scales by the ratio of intervals. For
-		/// example, with this series 0..10 and the active series 5..25, sub is 5 and multi is 20/10
-		/// = 2, so 0 becomes 10 and 10 becomes 30.
+		/// Takes off this series' minimum, scales by the ratio of intervals, then adds the active
+		/// series' minimum. For example, with this series 0..10 and the active series 5..25, sub is 0
+		/// and multi is 20/10 = 2, so 0 becomes 5 and 10 becomes 25.
 		/// </summary>
 		public double[] Normalize(ValueSeria activeSeria)
 		{
-			var sub = activeSeria.Min - Min;
+			var sub = Min;
 			var multi = activeSeria.Interval / Interval;
 
 			var res = new double[_original_values.Count];
 			for (int i = 0; i < res.Length; i++)
 			{
-				res[i] = (_original_values[i] + sub) * multi;
+				res[i] = (_original_values[i] - sub) * multi + activeSeria.Min;
 			}
 
 			return res;
