@@ -1,10 +1,12 @@
 // The charts' parts that run without WPF: function and input selection, the 2D row filter and series, states, the 3D licence.
 #pragma warning disable SYSLIB0011
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using ORV.Controls;
 using ORV.Controls.Chart3D_LightningChart;
@@ -84,6 +86,16 @@ public class ChartTests : TempFiles
     }
 
     [Fact]
+    public void InputSelector_KeepsItsAxisOverAOneValueInputAndTakesLargerData()
+    {
+        var inputs = new SingleAxisInputSelector { ORData = Factory.createORData(Write("b.ors", "FULL_DATA\nNet Profit\nA|B\nS|S\n1|1|10\n2|2|10\n"), out _, out _) };
+        Assert.Equal(0, inputs.SelectedAxisX); // B's one value is no axis
+        inputs.ORData.Dispose();
+        inputs.ORData = _data;
+        Assert.Equal(new[] { 10.0, 20 }, inputs[1].Values);
+    }
+
+    [Fact]
     public void FixInputRow_SelectsTheAppliedRunsValues()
     {
         var inputs = Inputs();
@@ -154,9 +166,28 @@ public class ChartTests : TempFiles
     [Fact]
     public void Detach3D_SavedStateKeepsSelectionWaterLevelAndWireframe()
     {
-        var state = RoundTrip(new Chart3DState { SelectedFuncIndex = 1, SelectedXAxis = 1, SelectedYAxis = 0, ShowWaterLevel = true, WaterLevelPosition = 250, ShowGrid = true });
-        Assert.Equal((1, 1, 0, true, 250, true), (state.SelectedFuncIndex, state.SelectedXAxis, state.SelectedYAxis, state.ShowWaterLevel, state.WaterLevelPosition, state.ShowGrid));
+        var saved = new Chart3DState { SelectedFuncIndex = 1, SelectedXAxis = 1, SelectedYAxis = 0, SelectedInputNamesXAxis = "B", SelectedInputNamesYAxis = "A", ShowWaterLevel = true, WaterLevelPosition = 250, ShowGrid = true };
+        var state = RoundTrip(saved);
+        Assert.Equal((1, 1, 0, "B", "A", true, 250, true), (state.SelectedFuncIndex, state.SelectedXAxis, state.SelectedYAxis, state.SelectedInputNamesXAxis, state.SelectedInputNamesYAxis, state.ShowWaterLevel, state.WaterLevelPosition, state.ShowGrid));
         Assert.Empty(state.Surfaces);
+        Assert.True(saved.Compare(state));
+        state.ShowGrid = false;
+        Assert.False(saved.Compare(state)); // the display flags count beside a surface list
+    }
+
+    [Fact]
+    public void Detach3D_StateFileReadsOnlyTheStateTypes()
+    {
+        T Read<T>(object saved)
+        {
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, saved);
+            stream.Position = 0;
+            return (T)new BinaryFormatter { Binder = new Chart3DViewModel.StateBinder() }.Deserialize(stream);
+        }
+        Assert.Equal(2, Read<Chart3DState>(new Chart3DState { SelectedFuncIndex = 2 }).SelectedFuncIndex);
+        Assert.Equal(3, Read<List<InputInfoState>>(new List<InputInfoState> { new InputInfoState { MyIndex = 1, SelectedComboIndex = 3 } })[0].SelectedComboIndex);
+        Assert.Throws<SerializationException>(() => Read<FuncSelectorState>(Funcs().State)); // a 2D chart's state
     }
 
     [Fact]

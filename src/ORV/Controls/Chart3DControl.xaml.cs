@@ -60,6 +60,8 @@ namespace ORV.Controls
 		{
 			try
 			{
+				if (_viewModel != null)
+					_viewModel.PropertyChanged -= ModelOnPropertyChanged;
 				_viewModel = (DataContext as Chart3DViewModel);
 				if (_viewModel != null)
 				{
@@ -68,11 +70,13 @@ namespace ORV.Controls
 					_viewModel.SelectedFunctionIndex = 0;
 					_viewModel.PropertyChanged += ModelOnPropertyChanged;
 					_viewModel.IsWireframe = false;
+					removeChartModels();
 					createChart(true);
 				}
 			}
-			catch(Exception )
+			catch(Exception ex)
 			{
+				ProductPathInfo.ProductPathInfo.MessageBox(ex.Message, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
 			}
 		}
 
@@ -150,7 +154,7 @@ namespace ORV.Controls
 					TransformChart();
 					break;
 				case "IsWaterLevelVisisble":
-					if (_viewModel.IsWaterLevelVisisble && WaterLevel == null)
+					if (_viewModel.IsWaterLevelVisisble && WaterLevel == null && _viewModel.Surface != null)
 					{
 						WaterLevel = _viewModel.Surface.MakeWaterlevelModel(_viewModel.WaterLevelAltitudePosition);
 						MainViewport.Children.Add(WaterLevel);
@@ -165,6 +169,8 @@ namespace ORV.Controls
 					MainViewport.InvalidateVisual();
 					break;
 				case "WaterLevelAltitudePosition":
+					if (!_viewModel.IsWaterLevelVisisble || _viewModel.Surface == null)
+						break;
 					if (WaterLevel != null)
 					{
 						MainViewport.Children.Remove(WaterLevel);

@@ -177,6 +177,8 @@ namespace ORV.Controls
 
 			SelectedXAxis = info.GetInt32("SelectedXAxis");
 			SelectedYAxis = info.GetInt32("SelectedYAxis");
+			SelectedInputNamesXAxis = info.GetString("SelectedInputNamesXAxis");
+			SelectedInputNamesYAxis = info.GetString("SelectedInputNamesYAxis");
 
 			ShowWaterLevel = info.GetBoolean("ShowWaterLevel");
 			WaterLevelPosition = info.GetInt32("WaterLevelPosition");
@@ -201,6 +203,8 @@ namespace ORV.Controls
 			info.AddValue("SelectedFuncIndex", SelectedFuncIndex);
 			info.AddValue("SelectedXAxis", SelectedXAxis);
 			info.AddValue("SelectedYAxis", SelectedYAxis);
+			info.AddValue("SelectedInputNamesXAxis", SelectedInputNamesXAxis);
+			info.AddValue("SelectedInputNamesYAxis", SelectedInputNamesYAxis);
 
 			info.AddValue("ShowWaterLevel", ShowWaterLevel);
 			info.AddValue("WaterLevelPosition", WaterLevelPosition);
@@ -244,12 +248,10 @@ namespace ORV.Controls
 			}
 			else if (Surfaces != null || mail.Surfaces != null)
 				return false;
-			else
-			{
-				if (ShowWaterLevel != mail.ShowWaterLevel) return false;
-				if (WaterLevelPosition != mail.WaterLevelPosition) return false;
-				if (ShowGrid != mail.ShowGrid) return false;
-			}
+
+			if (ShowWaterLevel != mail.ShowWaterLevel) return false;
+			if (WaterLevelPosition != mail.WaterLevelPosition) return false;
+			if (ShowGrid != mail.ShowGrid) return false;
 			return true;
 		}
 

@@ -554,7 +554,10 @@ namespace ORV.Controls
 						throw new Exception(string.Format(Resources.FileNotLoaded, fname));
 					NoAxisInputSelector NewInputSelector = LoadInputs(new_data);
 					if (NewInputSelector == null) 
+					{
+						new_data.Dispose();
 						return;
+					}
 
 					NewInputSelector.Name = nameFromFileName(fname);
 
@@ -637,12 +640,18 @@ namespace ORV.Controls
 		public bool LoadState(string file_name)
 		{
 			System.Runtime.Serialization.Formatters.Binary.BinaryFormatter deserializer =
-					new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+					new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new StateBinder() };
 			try
 			{
-				using (System.IO.FileStream fs_st = new System.IO.FileStream(file_name ,System.IO.FileMode.OpenOrCreate))
+				using (System.IO.FileStream fs_st = new System.IO.FileStream(file_name ,System.IO.FileMode.Open))
 				{
                     Chart3DState newState = (Chart3DState)deserializer.Deserialize(fs_st);
+                    while (surfacesSettings.Count > 1)
+                    {
+                        surfacesInputSettings[surfacesInputSettings.Count - 1].ORData.Dispose();
+                        surfacesSettings.RemoveAt(surfacesSettings.Count - 1);
+                        surfacesInputSettings.RemoveAt(surfacesInputSettings.Count - 1);
+                    }
                     for (int k = 0; k < newState.Surfaces.Count; k++)
                     {
                         if (k == 0)
@@ -664,6 +673,24 @@ namespace ORV.Controls
 
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// Допускает при чтении состояния только типы, из которых состоит Chart3DState
+		/// </summary>
+		internal sealed class StateBinder : System.Runtime.Serialization.SerializationBinder
+		{
+			static readonly string[] StateTypes = { "ORV.Controls.Chart3DState", "ORV.Controls.SurfaceNodeParams", "ORV.Controls.SurfaceState",
+				"ORV.Controls.ColorSerializable", "ORV.Controls.ESurfaceType", "ORV.Controls.EColoringType", "ORV.OResultData.InputInfoState" };
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				if (typeName == typeof(List<InputInfoState>).FullName)
+					return typeof(List<InputInfoState>);
+				if (Array.IndexOf(StateTypes, typeName) < 0)
+					throw new System.Runtime.Serialization.SerializationException(string.Format("Type {0} is not allowed", typeName));
+				return typeof(Chart3DState).Assembly.GetType(typeName);
+			}
 		}
 	    
 		private void UpdateCurrentState(SurfaceNodeParams state)
@@ -688,7 +715,10 @@ namespace ORV.Controls
                         throw new Exception(string.Format(Resources.FileNotLoaded, state.ORSFileName));
                     NoAxisInputSelector NewInputSelector = LoadInputs(new_data);
                     if (NewInputSelector == null)
+                    {
+                        new_data.Dispose();
                         return;
+                    }
 
                     NewInputSelector.Name = state.Surface.Name;
 
@@ -731,6 +761,7 @@ namespace ORV.Controls
 		{
             while (surfacesSettings.Count > 1)
             {
+                surfacesInputSettings[surfacesInputSettings.Count - 1].ORData.Dispose();
                 surfacesSettings.RemoveAt(surfacesSettings.Count - 1);
                 surfacesInputSettings.RemoveAt(surfacesInputSettings.Count - 1);
             }
@@ -755,7 +786,7 @@ namespace ORV.Controls
 					new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 			try
 			{
-				using (System.IO.FileStream fs_st = new System.IO.FileStream(file_name, System.IO.FileMode.OpenOrCreate))
+				using (System.IO.FileStream fs_st = new System.IO.FileStream(file_name, System.IO.FileMode.Create))
 				{
 					serializer.Serialize(fs_st, new_state);
 					fs_st.Close();
@@ -782,6 +813,8 @@ namespace ORV.Controls
 			{
 				surfacesInputSettings[i].ORData.Dispose();
 			}
+			if (_orvVM != null)
+				_orvVM.PropertyChanged -= ParentOnPropertyChanged;
 		}
 
 	    public void DeleteTempFiles()

@@ -126,9 +126,9 @@ namespace ORV.Controls
                 {
                     for (int i = 0; i < FuncStates.Count; i++)
                     {
-                        if(FuncStates.Keys.ElementAt(i)!=state.FuncStates.Keys.ElementAt(i))
+                        if(!state.FuncStates.ContainsKey(FuncStates.Keys.ElementAt(i)))
                             return false;
-                        if(!FuncStates.Values.ElementAt(i).Compare(state.FuncStates.Values.ElementAt(i)))
+                        if(!FuncStates.Values.ElementAt(i).Compare(state.FuncStates[FuncStates.Keys.ElementAt(i)]))
                             return false;
                         
                     }

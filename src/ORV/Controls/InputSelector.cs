@@ -184,14 +184,14 @@ namespace ORV.Controls
             {
                 throw new ArgumentException("state.AxisCount");
             }
-            if (state.AxisX > _inputs.Count)
+            if (state.AxisX >= _inputs.Count)
             {
                 throw new ArgumentOutOfRangeException("state.AxisX");
             }
             _selectedAxisXInput = state.AxisX;
             if (AxisCount > 1)
             {
-                if (state.AxisY > _inputs.Count)
+                if (state.AxisY >= _inputs.Count)
                 {
                     throw new ArgumentOutOfRangeException("state.AxisY");
                 }
@@ -207,7 +207,7 @@ namespace ORV.Controls
         {
             get
             {
-                if (ORData == null)
+                if (_data == null)
                     return 0;
                 if (ORData.InputNames == null)
                     return 0;
@@ -236,7 +236,7 @@ namespace ORV.Controls
         {
             get
             {
-                if (index < 0 || index > Count)
+                if (index < 0 || index >= Count)
                     throw new ArgumentOutOfRangeException();
                 if (index < _inputs.Count)
                 {
@@ -398,7 +398,7 @@ namespace ORV.Controls
             for (int i = AxisCount; i < ORData.InputNames.Length; i++)
             {
                 InputInfo inp = _inputs[i];
-                inp.SelectedComboIndex = (int)Math.Floor((double)inp.Values.Count / 2);
+                inp.SelectedComboIndex = AxisCount + (int)Math.Floor((double)inp.Values.Count / 2);
                 inp.PropertyChanged += inf_PropertyChanged;
             }
 
@@ -418,8 +418,7 @@ namespace ORV.Controls
         }
         private void fill_indexes(int cnt, int rows)
         {
-            if (_inputIndexes == null)
-                _inputIndexes = new int[rows, cnt];
+            _inputIndexes = new int[rows, cnt];
             for (uint row = 0; row < rows; row++)
             {
                 for (Int32 col = 0; col < cnt; col++)
@@ -431,8 +430,7 @@ namespace ORV.Controls
 
         private void fill_inputs(int cnt, int rows)
         {
-            if (_inputs == null)
-                _inputs = new List<InputInfo>(cnt);
+            _inputs = new List<InputInfo>(cnt);
             for (uint row = 0; row < rows; row++)
             {
                 for (Int32 col = 0; col < cnt; col++)

@@ -52,7 +52,23 @@ namespace ORV.Controls
 
 
 		public SurfacePaprms(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
-		{ }
+		{
+			_resultTypeData = (OResultData.ResultCompleteType)info.GetValue("ResultTypeData", typeof(OResultData.ResultCompleteType));
+			_isSurfaceAvaible = info.GetBoolean("IsSurfaceAvaible");
+			_isContainsHollow = info.GetBoolean("IsContainsHollow");
+			_sourceFile = info.GetString("SourceFile");
+			_sourceName = info.GetString("SourceName");
+		}
+
+		public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+		{
+			base.GetObjectData(info, context);
+			info.AddValue("ResultTypeData", ResultTypeData);
+			info.AddValue("IsSurfaceAvaible", IsSurfaceAvaible);
+			info.AddValue("IsContainsHollow", IsContainsHollow);
+			info.AddValue("SourceFile", SourceFile);
+			info.AddValue("SourceName", SourceName);
+		}
 
 		public override string Name { get
 			{
@@ -104,6 +120,7 @@ namespace ORV.Controls
 				if (_ColoringType != value)
 				{
 					_ColoringType = value;
+					OnPropertyChanged(() => ColoringType);
 					OnPropertyChanged(() => Label1Text);
 					OnPropertyChanged(() => Label2Text);
 					OnPropertyChanged(() => Label3Text);

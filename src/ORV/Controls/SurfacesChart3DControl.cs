@@ -139,7 +139,7 @@ namespace ORV.Controls
             this.FigureSize = info.GetInt32("FigureSize");
         }
 
-        public void GetObjectData(SerializationInfo info, StreamingContext context)
+        public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             if (info == null)
             {
@@ -177,16 +177,14 @@ namespace ORV.Controls
             }
             else if (Functions == null && o.Functions != null) return false;
             else if (Functions != null && o.Functions == null) return false;
-            else
-            {
-                if (SurfaceType != o.SurfaceType) return false;
-                if (ColoringType != o.ColoringType) return false;
-                if (Color1 != o.Color1) return false;
-                if (Color2 != o.Color2) return false;
-                if (Color3 != o.Color3) return false;
-                if (FigureColor != o.FigureColor) return false;
-                if (FigureSize != o.FigureSize) return false;
-            }
+
+            if (SurfaceType != o.SurfaceType) return false;
+            if (ColoringType != o.ColoringType) return false;
+            if (Color1 != o.Color1) return false;
+            if (Color2 != o.Color2) return false;
+            if (Color3 != o.Color3) return false;
+            if (FigureColor != o.FigureColor) return false;
+            if (FigureSize != o.FigureSize) return false;
 
             return true;
         }
