@@ -71,7 +71,7 @@ namespace ORV.Chart3D
                 if (_vp != value)
                 {
                     _vp = value;
-                    _camera = (ProjectionCamera)_vp.Camera;
+                    _camera = (ProjectionCamera)_vp?.Camera;
                 }
             }
         }

@@ -573,7 +573,7 @@ namespace ORV.Controls
             {
                 if (dSave >= minV)
                 {
-                    var nDV = Math.Floor(dSave / base100_10) * base100_10;
+                    var nDV = Math.Round(dSave / base100_10) * base100_10;
                     rv.Add(nDV);
                 }
                 dSave += base100_10;

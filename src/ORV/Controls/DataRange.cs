@@ -82,7 +82,7 @@ namespace ORV.Controls
             updateMinMax(y, ref m_yMin, ref m_yMax);
         }
 
-         private void resetMinMaxZ() {
+         protected void resetMinMaxZ() {
             m_zMin = double.MaxValue;
             m_zMax = double.MinValue;
         }

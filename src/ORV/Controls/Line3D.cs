@@ -48,28 +48,33 @@ namespace ORV.Controls
 		#endregion
 
 		#region Properties
+		// each change rebuilds the content
+		private Point3D _from, _to;
+		private double _width;
+		private Color _color;
+
 		public Point3D From
 		{
-			get;
-			set;
+			get { return _from; }
+			set { _from = value; Content = _Geometry; }
 		}
 
 		public Point3D To
 		{
-			get;
-			set;
+			get { return _to; }
+			set { _to = value; Content = _Geometry; }
 		}
 
 		public double Width
 		{
-			get;
-			set;
+			get { return _width; }
+			set { _width = value; Content = _Geometry; }
 		}
 
 		public Color Color
 		{
-			get;
-			set;
+			get { return _color; }
+			set { _color = value; Content = _Geometry; }
 		}
 		#endregion
 
@@ -91,21 +96,15 @@ namespace ORV.Controls
 		{
 			get
 			{
-				var angleX = Vector3D.AngleBetween(new Vector3D(1, 0, 0), Dirrection);
-				var angleY = Vector3D.AngleBetween(new Vector3D(0, 1, 0), Dirrection);
-				var angleZ = Vector3D.AngleBetween(new Vector3D(0, 0, 1), Dirrection);
-
-				// For some reason, 90 degree must be subtracted from each angle
-				var quatX = new Quaternion(new Vector3D(1, 0, 0), angleX - 90);
-				var quatY = new Quaternion(new Vector3D(0, 1, 0), angleY - 90);
-				var quatZ = new Quaternion(new Vector3D(0, 0, 1), angleZ - 90);
-				var quat1 = new Quaternion(new Vector3D(1, 0, 0), -90);
+				// one rotation turns the bar, built along X, to the direction; about Y when it is -X
+				var angle = Vector3D.AngleBetween(new Vector3D(1, 0, 0), Dirrection);
+				var axis = Vector3D.CrossProduct(new Vector3D(1, 0, 0), Dirrection);
 
 				var matrix = new Matrix3D();
-				matrix.Rotate(quatX);
-				matrix.Rotate(quatY);
-				matrix.Rotate(quatZ);
-				matrix.Rotate(quat1);
+				if (axis.Length > 0)
+					matrix.Rotate(new Quaternion(axis, angle));
+				else if (Dirrection.X < 0)
+					matrix.Rotate(new Quaternion(new Vector3D(0, 1, 0), 180));
 
 				matrix.Translate(new Vector3D(From.X, From.Y, From.Z));
 

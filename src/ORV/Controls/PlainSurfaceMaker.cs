@@ -240,7 +240,7 @@ namespace ORV.Controls{
                 z.Add(delta);
             }
 
-            double avg = z.Average();
+            double avg = z.Count > 0 ? z.Average() : Double.NaN;
             if (Double.IsInfinity(avg)) {
                 throw new Exception("Infinity");
             }
@@ -567,14 +567,17 @@ namespace ORV.Controls{
                 fillRectangles();
             }
 
+            // fillPositions skips the null vertices: pos maps a grid index to its position's index
+            int[] pos = new int[m_vertices.Length];
+            for (int i = 0, n = 0; i < pos.Length; i++) if (m_vertices[i] != null) pos[i] = n++;
             foreach (PlainRect r in _rectangles) {
-                g.TriangleIndices.Add(r.n00);
-                g.TriangleIndices.Add(r.n11);
-                g.TriangleIndices.Add(r.n01);
+                g.TriangleIndices.Add(pos[r.n00]);
+                g.TriangleIndices.Add(pos[r.n11]);
+                g.TriangleIndices.Add(pos[r.n01]);
 
-                g.TriangleIndices.Add(r.n00);
-                g.TriangleIndices.Add(r.n10);
-                g.TriangleIndices.Add(r.n11);
+                g.TriangleIndices.Add(pos[r.n00]);
+                g.TriangleIndices.Add(pos[r.n10]);
+                g.TriangleIndices.Add(pos[r.n11]);
             }
 
         }

@@ -77,6 +77,7 @@ namespace ORV.Controls
             if (m_vertices.Length <= 0)
                 return;
 
+            resetMinMaxZ();
             for (int y = 0; y < _rows; y++)
                 for (int x = 0; x < _cols; x++)
                 {

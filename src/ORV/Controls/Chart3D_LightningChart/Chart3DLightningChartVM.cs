@@ -346,13 +346,13 @@ namespace ORV.Controls.Chart3D_LightningChart {
             view3D.XAxisPrimary3D.SetRange(minA - tempA, maxA + tempA);
             view3D.ZAxisPrimary3D.SetRange(minF - tempF, maxF + tempF);
 
-            if (SelectedFunc >= 0 && Functions.Count() > SelectedFunc) {
+            if (ORData != null && SelectedFunc >= 0 && Functions.Count() > SelectedFunc) {
                 view3D.YAxisPrimary3D.Title.Text = Functions.ElementAt(SelectedFunc);
             }
-            if (SelectedXInput >= 0 && ORData.SingnalInputNames.Count() > SelectedXInput) {
+            if (ORData != null && SelectedXInput >= 0 && ORData.SingnalInputNames.Count() > SelectedXInput) {
                 view3D.XAxisPrimary3D.Title.Text = ORData.SingnalInputNames.ElementAt(SelectedXInput);
             }
-            if (SelectedYInput >= 0 && ORData.SingnalInputNames.Count() > SelectedYInput) {
+            if (ORData != null && SelectedYInput >= 0 && ORData.SingnalInputNames.Count() > SelectedYInput) {
                 view3D.ZAxisPrimary3D.Title.Text = ORData.SingnalInputNames.ElementAt(SelectedYInput);
             }
         }
@@ -599,7 +599,7 @@ namespace ORV.Controls.Chart3D_LightningChart {
                 SynkSelectedInputs();
                 OnPropertyChanged(() => DataCollection);
             }
-            if (!string.IsNullOrWhiteSpace(ORData.FuncOptimizeName)) {
+            if (ORData != null && !string.IsNullOrWhiteSpace(ORData.FuncOptimizeName)) {
                 SelectedFunc = Functions.ToList().IndexOf(ORData.FuncOptimizeName);
             }
 
