@@ -132,6 +132,8 @@ namespace ORV.Chart3D
 
         void OnMouseWheel(object sender, MouseWheelEventArgs e)
         {
+            if (!Enabled)
+                return;
             _transform.OnZoom(e.Delta);
             OnTransformChanged();
         }

@@ -349,7 +349,7 @@ namespace ORV.Controls.Chart3D_LightningChart
                                 _isFirstView = false;
                                 var result = WPFControls.CustomMessageBox.Show(
                                     string.Format(ORV.Properties.Resources.MessageGraphHollow, "3D"),
-                                    dContext.OrvVM.Title,
+                                    dContext.OrvVM?.Title,
                                     WPFControls.CustomMessageBoxButtons.OKNotAsk,
                                     WPFControls.CustomMessageBoxImage.Information,
                                     WPFControls.CustomMessageBoxResult.OK, wnd, 500, 400);
@@ -600,7 +600,8 @@ namespace ORV.Controls.Chart3D_LightningChart
         {
             if (e.OldValue is Chart3DLightningChartVM dContext)
             {
-                dContext.OrvVM.PropertyChanged -= ORVViewModel_PropertyChanged;
+                if (dContext.OrvVM != null)
+                    dContext.OrvVM.PropertyChanged -= ORVViewModel_PropertyChanged;
 
                 dContext.PropertyChanged -= dContext_PropertyChanged;
             }
@@ -608,7 +609,8 @@ namespace ORV.Controls.Chart3D_LightningChart
             if (e.NewValue is Chart3DLightningChartVM chart)
             {
                 chart.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(dContext_PropertyChanged);
-                chart.OrvVM.PropertyChanged += ORVViewModel_PropertyChanged;
+                if (chart.OrvVM != null)
+                    chart.OrvVM.PropertyChanged += ORVViewModel_PropertyChanged;
                 CreateChart();
             }
         }
@@ -830,6 +832,9 @@ namespace ORV.Controls.Chart3D_LightningChart
 
             if (DataContext is Chart3DLightningChartVM dContext)
             {
+                dContext.PropertyChanged -= dContext_PropertyChanged;
+                if (dContext.OrvVM != null)
+                    dContext.OrvVM.PropertyChanged -= ORVViewModel_PropertyChanged;
                 chartControl.BeginUpdate();
 
                 //Remove previous data series
