@@ -17,10 +17,10 @@ namespace ORV.Controls
         public Material Material { get; private set; }
         public Material BackMaterial { get; private set; }
 
-        public TextureMapping() { SetPseudoMaping(); }
+        public TextureMapping() { SetPseudoMapping(); }
 
         // Builds the SIZE x SIZE texture; each column holds one colour of the gradient.
-        public unsafe void SetPseudoMaping()
+        public unsafe void SetPseudoMapping()
         {
             for (int i = 0; i < SIZE; i++) m_colors[i] = GradientColor(i / (double)(SIZE - 1));
             WriteableBitmap bmp = new WriteableBitmap(SIZE, SIZE, 96, 96, PixelFormats.Bgr24, null);

@@ -38,7 +38,7 @@ namespace ORV.Controls{
                 _textureMapping.GradientStopColors.Add(Color.FromRgb(0, 0, 255));
                 _textureMapping.GradientStopColors.Add(Color.FromRgb(255, 0, 0));
             }
-            _textureMapping.SetPseudoMaping();
+            _textureMapping.SetPseudoMapping();
         }
 
         private ModelVisual3D makePlain() {
