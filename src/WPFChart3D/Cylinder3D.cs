@@ -19,8 +19,8 @@ namespace WPFChart3D
             // For nRes 7 this gives 16 points and 28 triangles: each segment has two side
             // triangles and one triangle in each cap.
             int nPt = 2*nRes + 2;
-            int nTtri = 4*nRes;
-            SetSize(nPt, nTtri);
+            int nTri = 4*nRes;
+            SetSize(nPt, nTri);
 
             int i;
             int ip1 = 0;
