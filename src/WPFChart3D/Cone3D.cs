@@ -54,7 +54,7 @@ namespace WPFChart3D
 		private void SetData(double a, double b, double h)
 		{			
 			double twopi = 6.283185f;
-			double dTheta = twopi / (double) m_nRes;
+			double dTheta = twopi / m_nRes;
 			
 			// ellipse
 			for(int i=0; i<m_nRes; i++)

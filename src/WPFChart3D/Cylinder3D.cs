@@ -37,16 +37,16 @@ namespace WPFChart3D
 
         private void SetData(double a, double b, double h) {
 
-            double c = 2.0*(float)System.Math.PI/(float)m_nRes;
+            double c = 2.0*(float)System.Math.PI/m_nRes;
             int i;
 
             for(i=0; i<m_nRes; i++) {
-                double d = (float)i * c;
+                double d = i * c;
                 SetPoint(i, a*System.Math.Cos(d), b*System.Math.Sin(d), -h/2.0);
             }
 
             for(i=0; i<m_nRes; i++) {
-                double d = (float)i * c;
+                double d = i * c;
                 SetPoint(m_nRes+i, a*System.Math.Cos(d), b*System.Math.Sin(d), h/2.0);
             }
 
