@@ -73,13 +73,13 @@ namespace OxyPlotExtensions.Model
 			}
 			foreach (Series series in Series.Reverse().Where(s => s.IsVisible && s is DataPointSeries))
 			{
-				double currrentDistance = GetSeriesMinDistance(point, series as DataPointSeries);
-				if (currrentDistance != double.NaN)
+				double currentDistance = GetSeriesMinDistance(point, series as DataPointSeries);
+				if (currentDistance != double.NaN)
 				{
-					if (currrentDistance < distance)
+					if (currentDistance < distance)
 					{
 						retSeries = series;
-						distance = currrentDistance;
+						distance = currentDistance;
 					}
 				}
 			}
