@@ -74,7 +74,7 @@ namespace OxyPlotExtensions.Model
 			foreach (Series series in Series.Reverse().Where(s => s.IsVisible && s is DataPointSeries))
 			{
 				double currentDistance = GetSeriesMinDistance(point, series as DataPointSeries);
-				if (currentDistance != double.NaN)
+				if (!double.IsNaN(currentDistance))
 				{
 					if (currentDistance < distance)
 					{
