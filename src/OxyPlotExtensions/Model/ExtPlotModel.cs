@@ -95,10 +95,10 @@ namespace OxyPlotExtensions.Model
 			bool foundPoint = false;
 			foreach (var p in series.Points.OrderBy(p => p.X))
 			{
-				var sp = series.XAxis.Transform(p.X);
-				var cSp = series.YAxis.Transform(p.Y);
+				var screenX = series.XAxis.Transform(p.X);
+				var screenY = series.YAxis.Transform(p.Y);
 
-				ScreenPoint currentPoint = new OxyPlot.ScreenPoint(sp, cSp);
+				ScreenPoint currentPoint = new ScreenPoint(screenX, screenY);
 				if (!foundPoint)
 				{
 					previousPoint = currentPoint;
