@@ -1,4 +1,4 @@
-// LinearAxis with the members the customised OxyPlot had: a control shown as the title, and whether the view is unzoomed.
+// LinearAxis with a control shown as the title, and whether the view is unzoomed.
 using System;
 using System.Windows.Controls;
 using OxyPlot.Axes;

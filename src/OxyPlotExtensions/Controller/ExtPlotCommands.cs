@@ -1,4 +1,4 @@
-// The controller command the customised OxyPlot had in PlotCommands: select the series under the mouse.
+// A controller command beside OxyPlot's PlotCommands: select the series under the mouse.
 using OxyPlot;
 using OxyPlotExtensions.Model;
 

@@ -1,4 +1,4 @@
-// LineSeries with the members the customised OxyPlot had: a cap on the markers drawn and a custom tracker text.
+// LineSeries with a cap on the markers drawn and a custom tracker text.
 using System;
 using System.Collections.Generic;
 using System.Linq;
