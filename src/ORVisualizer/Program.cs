@@ -34,7 +34,7 @@ namespace ORVisualizer
             }
             Window window = mode == MainWindowMode.All ? new ORVWindow(model)
                 : mode == MainWindowMode.Chart2D ? new Window { Title = model.Title, Content = new Chart2DControl { DataContext = model.Chart2DContext } }
-                : LicenseLigtningChart.Instance.IsError ? new SurfaceChart3DWindow(model) : (Window)new Chart3DLightningChartWindow(model);
+                : LicenseLigtningChart.Instance.IsError ? new SurfaceChart3DWindow(model) : new Chart3DLightningChartWindow(model);
             if (mode == MainWindowMode.Chart2D && !string.IsNullOrEmpty(model.SettingsFile))
                 model.Chart2DContext.LoadState(model.SettingsFile);
             if (mode == MainWindowMode.Chart2D || window is Chart3DLightningChartWindow)
