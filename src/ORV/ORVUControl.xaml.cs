@@ -84,7 +84,7 @@ namespace ORV
                 if (isSaveSorting)
                     this.ucChartTb.CheckSortHeadersDefaultIsRemove();
 
-                (this.ucChartTb.DataContext as TableViewDataContext).TableInfoObj.SaveFromRegistry(
+                (this.ucChartTb.DataContext as TableViewDataContext).TableInfoObj.SaveToRegistry(
                     Path.Combine(Properties.Settings.Default.RegMain, Properties.Settings.Default.RegTableInfo),
                     isSaveView,isSaveSorting);
             }

@@ -236,7 +236,7 @@ namespace ORV
                     if (tvdc.TableInfoObj != null)
                     {
                         tvdc.TableInfoObj.ReorderColumnsByIndexes();
-                        tvdc.TableInfoObj.SaveFromRegistry(Path.Combine(Settings.Default.RegMain, Settings.Default.RegTableInfo), false, false);
+                        tvdc.TableInfoObj.SaveToRegistry(Path.Combine(Settings.Default.RegMain, Settings.Default.RegTableInfo), false, false);
                     }
                 }
                 ucChartTb.Dispose();
@@ -288,7 +288,7 @@ namespace ORV
                     ucChartTb.CheckSortHeadersDefaultIsRemove();
 
                 var tvdc = ucChartTb.DataContext as TableViewDataContext;
-                tvdc.TableInfoObj.SaveFromRegistry(Path.Combine(Settings.Default.RegMain, Settings.Default.RegTableInfo), isSaveView, isSaveSorting);
+                tvdc.TableInfoObj.SaveToRegistry(Path.Combine(Settings.Default.RegMain, Settings.Default.RegTableInfo), isSaveView, isSaveSorting);
             }
         }
 

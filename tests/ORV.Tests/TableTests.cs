@@ -58,14 +58,14 @@ public class TableTests : TempFiles
     }
 
     [Fact]
-    public void SaveFromRegistry_NumbersColumnsByPositionAndKeepsTheSortAsDefaultOnlyWhenAsked()
+    public void SaveToRegistry_NumbersColumnsByPositionAndKeepsTheSortAsDefaultOnlyWhenAsked()
     {
         var info = Columns(("A", 5), ("B", 3));
         info.SortHeaders.Add(new SortHeader { Name = "B", Direction = ListSortDirection.Descending });
-        info.SaveFromRegistry(@"ORV.Tests\Table", true, false);
+        info.SaveToRegistry(@"ORV.Tests\Table", true, false);
         Assert.Equal("A0 B1", Names(info));
         Assert.Empty(info.SortHeadersDefault);
-        info.SaveFromRegistry(@"ORV.Tests\Table", false, true);
+        info.SaveToRegistry(@"ORV.Tests\Table", false, true);
         info.SortHeaders.Clear(); // a later header click doesn't change the stored default
         Assert.Equal("B", Assert.Single(info.SortHeadersDefault).Name);
     }

@@ -2,7 +2,7 @@
  * Keeps one results table's column layout and sort order and moves it to and from a registry
  * section whose subkeys are named after the columns. TableInfo holds an ItemSelector per column,
  * in display order, and a SortHeader per sorted column. LoadFromRegistry builds both from the
- * subkeys, and SaveFromRegistry renumbers columns by position before writing them back.
+ * subkeys, and SaveToRegistry renumbers columns by position before writing them back.
  * ItemSelector also picks a digit format from the column name and formats that column's cell
  * values with it, and DataGridRowToIndexConverter numbers grid rows from 1.
  */
@@ -167,7 +167,7 @@ namespace ORV.Controls.TableHelper
         /// previous defaults are deleted first, and then the current headers become the new default
         /// list and are written. Without that flag, the sort order on screen is not persisted.
         /// </summary>
-        public void SaveFromRegistry(string path, bool asDefaultView, bool asDefaultSorting)
+        public void SaveToRegistry(string path, bool asDefaultView, bool asDefaultSorting)
         {
             //save column state
             SyncIndexColumns();
@@ -175,7 +175,7 @@ namespace ORV.Controls.TableHelper
             // matches the current column order.
             foreach (var column in this.ShowColumns)
             {
-                column.SaveFromRegistry(path, asDefaultView);
+                column.SaveToRegistry(path, asDefaultView);
             }
 
             //save sort state
@@ -186,7 +186,7 @@ namespace ORV.Controls.TableHelper
                 {
                     //rem from registry      
                     if (sortHeader.CanRemove)
-                        sortHeader.SaveFromRegistry(path, true);
+                        sortHeader.SaveToRegistry(path, true);
                 }
 
                 // The snapshot is taken before writing, so the next default save removes exactly
@@ -195,7 +195,7 @@ namespace ORV.Controls.TableHelper
 
                 foreach (var sortHeader in this.SortHeaders)
                 {
-                    sortHeader.SaveFromRegistry(path, false);
+                    sortHeader.SaveToRegistry(path, false);
                 }
             }
         }
@@ -510,9 +510,9 @@ namespace ORV.Controls.TableHelper
         /// <summary>
         /// IndexView and Width are always written under path\Name, while Visible ("1" or "0") and
         /// Digits are written only when isAll is set. RealIndex is written as it stands, so callers
-        /// renumber first, as TableInfo.SaveFromRegistry does.
+        /// renumber first, as TableInfo.SaveToRegistry does.
         /// </summary>
-        public void SaveFromRegistry(string path, bool isAll)
+        public void SaveToRegistry(string path, bool isAll)
         {
             if (isAll)
             {
@@ -668,7 +668,7 @@ namespace ORV.Controls.TableHelper
         /// Touches only the SelectedIndex value under path\Name, writing it or deleting it; the
         /// column's other values are left as they are.
         /// </summary>
-        public void SaveFromRegistry(string path, bool isRemove)
+        public void SaveToRegistry(string path, bool isRemove)
         {
             var subPath = string.Format(@"{0}\{1}", path, Name);
             if (!isRemove)
