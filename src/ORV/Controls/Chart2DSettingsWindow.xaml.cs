@@ -117,7 +117,7 @@ namespace ORV.Controls
             var vm = DataContext as Chart2DViewModel;
             if (vm == null) return;
             var i = vm.InputSelector;
-            if (makeDefaultChk.IsChecked != null && makeDefaultChk.IsChecked == true) vm.FuncSelector.SaveFromRegistry();
+            if (makeDefaultChk.IsChecked != null && makeDefaultChk.IsChecked == true) vm.FuncSelector.SaveToRegistry();
             DialogResult = true;
         }
 

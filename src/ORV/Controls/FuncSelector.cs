@@ -128,9 +128,9 @@ namespace ORV.Controls
             UpdateFromDefault(FuncSelectorState.LoadFromRegistry(FuncSelectorState.RegistryPath));
         }
 
-        public void SaveFromRegistry()
+        public void SaveToRegistry()
         {
-            State.SaveFromRegistry(FuncSelectorState.RegistryPath);
+            State.SaveToRegistry(FuncSelectorState.RegistryPath);
         }
 
         // The series of the single-function view are not the functions: a function's change shows when the view returns.

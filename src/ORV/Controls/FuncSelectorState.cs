@@ -79,13 +79,13 @@ namespace ORV.Controls
             }
         }
 
-        public void SaveFromRegistry(string path)
+        public void SaveToRegistry(string path)
         {
             path.SaveRegistryString("Version", Version.ToString());
             path.SaveRegistryString("LegendVisible", IsLegendVisible ? "1" : "0");
             foreach (SeraiaAttrState state in _func_states.Values)
             {
-                state.SaveFromRegistry(path);
+                state.SaveToRegistry(path);
             }
         }
 

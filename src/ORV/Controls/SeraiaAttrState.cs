@@ -77,7 +77,7 @@ namespace ORV.Controls
             info.AddValue("Name", Name);
         }
 
-        public void SaveFromRegistry(string path)
+        public void SaveToRegistry(string path)
         {
             path=Path.Combine(path, Name);
 
