@@ -81,7 +81,7 @@ public class TableTests : TempFiles
         copy.SortHeaders[0].SelectedIndex = 1;
         copy.SortHeaders.Add(new SortHeader { Name = "x" });
         Assert.True(info.ShowColumns[0].IsChecked);
-        Assert.Equal(EDigitFormatType.D2, info.ShowColumns[0].CountSimbols);
+        Assert.Equal(EDigitFormatType.D2, info.ShowColumns[0].CountSymbols);
         Assert.Equal(ListSortDirection.Ascending, Assert.Single(info.SortHeaders).Direction);
     }
 
@@ -98,7 +98,7 @@ public class TableTests : TempFiles
         try
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            var column = new ItemSelector { Name = name, CountSimbolsHelper = StringHelpers.GetOptimizeStringFormatDoubleCountForValues(new[] { 0.1, 0.25, 3 }, false, null, true) };
+            var column = new ItemSelector { Name = name, CountSymbolsHelper = StringHelpers.GetOptimizeStringFormatDoubleCountForValues(new[] { 0.1, 0.25, 3 }, false, null, true) };
             Assert.Equal(string.Format(expected, Resources.DigitFormat_Percent), column.GetValueToStringFormat(value));
         }
         finally { CultureInfo.CurrentCulture = culture; }
@@ -111,12 +111,12 @@ public class TableTests : TempFiles
         Assert.Equal(column.Range.Length, column.RangeStr.Length);
         Assert.Equal(2, column.SelectedRangeIndex); // D0..D6, D2 by default
         column.SelectedRangeIndex = 4;
-        Assert.Equal(EDigitFormatType.D4, column.CountSimbols);
+        Assert.Equal(EDigitFormatType.D4, column.CountSymbols);
         column.SelectedRangeIndex = 99;
         column.SelectedRangeIndex = -1; // a bound list clearing its selection
-        Assert.Equal(EDigitFormatType.D4, column.CountSimbols);
+        Assert.Equal(EDigitFormatType.D4, column.CountSymbols);
         Assert.Equal("1.5000", column.GetValueToStringFormat(1.5).Replace(',', '.'));
-        column.CountSimbols = EDigitFormatType.Auto;
+        column.CountSymbols = EDigitFormatType.Auto;
         Assert.Equal(-1, column.SelectedRangeIndex);
     }
 

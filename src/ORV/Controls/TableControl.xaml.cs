@@ -263,7 +263,7 @@ namespace ORV.Controls
 						{
 							array[i] = (double)tableViewDataContext.View[i][e.Column.HeaderText];
 						}
-						itemSelector.CountSimbolsHelper = StringHelpers.GetOptimizeStringFormatDoubleCountForValues(array, false, null, true);
+						itemSelector.CountSymbolsHelper = StringHelpers.GetOptimizeStringFormatDoubleCountForValues(array, false, null, true);
 					}
 					column.Visible = itemSelector.IsChecked;
 				}

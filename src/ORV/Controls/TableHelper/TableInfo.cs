@@ -230,7 +230,7 @@ namespace ORV.Controls.TableHelper
 
     /// <summary>
     /// Name serves both as the registry subkey and as the text matched to choose default formats,
-    /// so it must be set before CountSimbols or Range is read.
+    /// so it must be set before CountSymbols or Range is read.
     /// </summary>
     public class ItemSelector : Notify
     {
@@ -277,28 +277,28 @@ namespace ORV.Controls.TableHelper
         /// Null until a format is assigned or first read; the getter then fills it from the
         /// name-based default.
         /// </summary>
-        EDigitFormatType? _countSimbols;
-        public EDigitFormatType CountSimbols
+        EDigitFormatType? _countSymbols;
+        public EDigitFormatType CountSymbols
         {
             get
             {
-                if (!_countSimbols.HasValue)
+                if (!_countSymbols.HasValue)
                 {
                     EDigitFormatType[] range;
-                    _countSimbols = GetCountSimbolsDefault(Name, out range);
+                    _countSymbols = GetCountSymbolsDefault(Name, out range);
                 }
-                return _countSimbols.Value;
+                return _countSymbols.Value;
             }
             set
             {
-                _countSimbols = value;
-                OnPropertyChanged(() => CountSimbols);
+                _countSymbols = value;
+                OnPropertyChanged(() => CountSymbols);
                 OnPropertyChanged(() => SelectedRangeIndex);
             }
         }
 
         /// <summary>
-        /// Maps CountSimbols to its position in Range and back. Example: for a "Net Profit" column
+        /// Maps CountSymbols to its position in Range and back. Example: for a "Net Profit" column
         /// Range is D0 to D6, so D2 reads as 2 and setting 4 selects D4. A format outside Range
         /// reads as -1. An index outside Range, such as -1 from a list clearing its selection,
         /// changes nothing and only re-raises the notification, so bound views reread the current value.
@@ -307,15 +307,15 @@ namespace ORV.Controls.TableHelper
         {
             get
             {
-                if (Range == null || !Range.Contains(CountSimbols))
+                if (Range == null || !Range.Contains(CountSymbols))
                     return -1;
-                return Range.Select((v, i) => new { val = v, idx = i }).Single(v => v.val == CountSimbols).idx;
+                return Range.Select((v, i) => new { val = v, idx = i }).Single(v => v.val == CountSymbols).idx;
             }
             set
             {
                 if (Range != null && value >= 0 && value < Range.Length)
                 {
-                    CountSimbols = Range[value];
+                    CountSymbols = Range[value];
                 }
                 else
                     OnPropertyChanged(() => SelectedRangeIndex);
@@ -325,7 +325,7 @@ namespace ORV.Controls.TableHelper
         /// <summary>
         /// кол-во знаков после запятой, полученное из количества знаков в символе
         /// </summary>
-        public int CountSimbolsHelper { get; set; }
+        public int CountSymbolsHelper { get; set; }
 
         /// <summary>
         /// Get all avaliable count of simbols for type digit format
@@ -339,7 +339,7 @@ namespace ORV.Controls.TableHelper
                 // cache.
                 if (_range == null)
                 {
-                    GetCountSimbolsDefault(Name, out _range);
+                    GetCountSymbolsDefault(Name, out _range);
                 }
                 return _range;
             }
@@ -373,17 +373,17 @@ namespace ORV.Controls.TableHelper
 
         }
         /// <summary>
-        /// Reading CountSimbols through the getter fixes a lazily chosen default on the copy. Range
+        /// Reading CountSymbols through the getter fixes a lazily chosen default on the copy. Range
         /// is not copied and is rebuilt from Name when first read.
         /// </summary>
         public ItemSelector(ItemSelector itemSelector)
         {
             Name = itemSelector.Name;
             IsChecked = itemSelector.IsChecked;
-            CountSimbols = itemSelector.CountSimbols;
+            CountSymbols = itemSelector.CountSymbols;
             Width = itemSelector.Width;
             RealIndex = itemSelector.RealIndex;
-            CountSimbolsHelper = itemSelector.CountSimbolsHelper;
+            CountSymbolsHelper = itemSelector.CountSymbolsHelper;
         }
         #endregion ctors
 
@@ -404,7 +404,7 @@ namespace ORV.Controls.TableHelper
         /// with D0 to D6. Trade and bar counts get D0 with D0 to D6. "% Profitable" gets Percent
         /// with Percent and D2 to D6. Anything else gets Auto with Auto and D0 to D10.
         /// </summary>
-        public static EDigitFormatType GetCountSimbolsDefault(string header, out EDigitFormatType[] range)
+        public static EDigitFormatType GetCountSymbolsDefault(string header, out EDigitFormatType[] range)
         {
             var res = EDigitFormatType.Auto;
             range = new[] { EDigitFormatType.Auto, EDigitFormatType.D0, EDigitFormatType.D1, EDigitFormatType.D2, EDigitFormatType.D3, EDigitFormatType.D4, EDigitFormatType.D5, EDigitFormatType.D6, EDigitFormatType.D7, EDigitFormatType.D8, EDigitFormatType.D9, EDigitFormatType.D10 };
@@ -430,24 +430,24 @@ namespace ORV.Controls.TableHelper
         #endregion
 
         /// <summary>
-        /// Turns CountSimbols into a count of decimal places, then formats any value whose text
+        /// Turns CountSymbols into a count of decimal places, then formats any value whose text
         /// parses as a double with the current culture's N pattern, group separators included.
         /// Example: D2 and 1234.5 give 1,234.50 under an English culture. Percent uses 2 places and
-        /// appends a space and the DigitFormat_Percent text, and Auto uses CountSimbolsHelper. NaN
+        /// appends a space and the DigitFormat_Percent text, and Auto uses CountSymbolsHelper. NaN
         /// shows as "-". Unparsable text, an unlisted format or a negative helper count returns the
         /// value's own text. val must not be null.
         /// </summary>
         public string GetValueToStringFormat(object val)
         {
             int c = -1; double val2 = -1; string mod = "";
-            switch (CountSimbols)
+            switch (CountSymbols)
             {
                 case EDigitFormatType.Percent:
                     c = 2;
                     mod = string.Format(" {0}", Resources.DigitFormat_Percent);
                     break;
                 case EDigitFormatType.Auto:
-                    c = CountSimbolsHelper;
+                    c = CountSymbolsHelper;
                     break;
                 case EDigitFormatType.Currency:
                     c = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalDigits;
@@ -517,7 +517,7 @@ namespace ORV.Controls.TableHelper
             if (isAll)
             {
                 RegHelpers.SaveRegistryString(string.Format(@"{0}\{1}", path, Name), "Visible", IsChecked ? "1" : "0");
-                RegHelpers.SaveRegistryString(string.Format(@"{0}\{1}", path, Name), "Digits", this.CountSimbols.ToRegValue());
+                RegHelpers.SaveRegistryString(string.Format(@"{0}\{1}", path, Name), "Digits", this.CountSymbols.ToRegValue());
             }
             RegHelpers.SaveRegistryString(string.Format(@"{0}\{1}", path, Name), "IndexView", RealIndex.ToString());
             RegHelpers.SaveRegistryString(string.Format(@"{0}\{1}", path, Name), "Width", Width.ToString());
@@ -560,11 +560,11 @@ namespace ORV.Controls.TableHelper
 
             if (RegHelpers.ReadRegistryString(subPath, "Digits", ref val) && Utils.FromRegValue(val, out cs))
             {
-                res.CountSimbols = cs;
+                res.CountSymbols = cs;
             }
             else
             {
-                res.CountSimbols = GetCountSimbolsDefault(name, out range);
+                res.CountSymbols = GetCountSymbolsDefault(name, out range);
             }
 
             if (RegHelpers.ReadRegistryString(subPath, "Width", ref val))
