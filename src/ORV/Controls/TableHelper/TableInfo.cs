@@ -208,7 +208,7 @@ namespace ORV.Controls.TableHelper
         /// RealIndex, not positions in ShowColumns. Example: RealIndex -1, 0, 1, 2 with the columns
         /// at 0 and 2 checked gives {0, 2}; the -1 column is skipped even if it is checked.
         /// </summary>
-        public List<int> GetShowIndexColumsVisible()
+        public List<int> GetShowIndexColumnsVisible()
         {
             var res = new List<int>();
             var cols = ShowColumns.Where(c => c.RealIndex > -1).OrderBy(r => r.RealIndex).ToArray();
