@@ -121,7 +121,7 @@ public class ChartTests : TempFiles
         typeof(Chart2DViewModel).GetMethod("fillActualSeries", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(model, null);
         Assert.Equal(expected, string.Join("|", series.Select(s => string.Join(" ", s.Values))));
         Assert.True(model.IsSelectedDataContainsHollow);
-        Assert.True(model.IsSelectedDataAvaible);
+        Assert.True(model.IsSelectedDataAvailable);
     }
 
     [Fact]

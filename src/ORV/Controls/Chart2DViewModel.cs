@@ -44,7 +44,7 @@ namespace ORV.Controls {
 
         #region Status
         private bool _isSelectedDataContainsHollow;
-        private bool _isSelectedDataAvaible;
+        private bool _isSelectedDataAvailable;
         #endregion
 
         #region SingleFunc View Controls
@@ -460,7 +460,7 @@ namespace ORV.Controls {
                         }
                     }
                     IsSelectedDataContainsHollow = dih.CheckIsDataContainsHollow();
-                    IsSelectedDataAvaible = dih.CountVals > 1;
+                    IsSelectedDataAvailable = dih.CountVals > 1;
                     break;
                 case RegView2D.SingleFunction:
                     var dihs = new DetectInputHollow[_series.Length];
@@ -481,11 +481,11 @@ namespace ORV.Controls {
                         }
                     }
                     IsSelectedDataContainsHollow = dihs.Any(d => d == null) || dihs.Any(d => d.CountVals != dihs[0].CountVals) || dihs.Any(d => d.CheckIsDataContainsHollow());
-                    IsSelectedDataAvaible = dihs.Where(d => d != null).Count() > 0 && dihs.Where(d => d != null).All(d => d.CountVals > 1);
+                    IsSelectedDataAvailable = dihs.Where(d => d != null).Count() > 0 && dihs.Where(d => d != null).All(d => d.CountVals > 1);
                     break;
                 default:
                     IsSelectedDataContainsHollow = true;
-                    IsSelectedDataAvaible = false;
+                    IsSelectedDataAvailable = false;
                     break;
             }
 
@@ -775,19 +775,19 @@ namespace ORV.Controls {
                 OnPropertyChanged(() => IsSelectedDataContainsHollow);
             }
         }
-        public bool IsSelectedDataAvaible {
+        public bool IsSelectedDataAvailable {
             get {
-                return _isSelectedDataAvaible;
+                return _isSelectedDataAvailable;
             }
             set {
-                _isSelectedDataAvaible = value;
-                OnPropertyChanged(() => IsSelectedDataAvaible);
+                _isSelectedDataAvailable = value;
+                OnPropertyChanged(() => IsSelectedDataAvailable);
                 OnPropertyChanged(() => IsChartError);
             }
         }
         public bool IsChartError {
             get {
-                return (ORData.DataTypeComplete == ResultCompleteType.GA || ORData.DataTypeComplete == ResultCompleteType.Corrupted || !IsSelectedDataAvaible);
+                return (ORData.DataTypeComplete == ResultCompleteType.GA || ORData.DataTypeComplete == ResultCompleteType.Corrupted || !IsSelectedDataAvailable);
             }
         }
         public bool IsGA {
