@@ -616,7 +616,7 @@ namespace ORV.Controls {
             }
         }
 
-        private BitmapSource makeImgeSource() {
+        private BitmapSource makeImageSource() {
             var pngExporter = new PngExporter {
                                                              Width = (int)Model.Width,
                                                              Height = (int)Model.Height,
@@ -627,7 +627,7 @@ namespace ORV.Controls {
         }
 
         public void Copy2ClipboardAsPNG() {
-            Clipboard.SetImage(makeImgeSource());
+            Clipboard.SetImage(makeImageSource());
         }
 
         public void SaveAsPNG(string fileName) {
