@@ -82,7 +82,7 @@ namespace ORV.Controls
 
                 var wstate = WindowState.Normal.ToString();
                 if (BrineLia.RegHelpers.ReadRegistryString(Settings.Default.RegMain, "CH2DSW_WindowState", ref wstate))
-                    WindowState = (WindowState)Enum.Parse(typeof(WindowState), wstate.ToString());
+                    WindowState = (WindowState)Enum.Parse(typeof(WindowState), wstate);
                 else
                     WindowState = WindowState.Normal;
             }
@@ -116,7 +116,6 @@ namespace ORV.Controls
         {
             var vm = DataContext as Chart2DViewModel;
             if (vm == null) return;
-            var i = vm.InputSelector;
             if (makeDefaultChk.IsChecked != null && makeDefaultChk.IsChecked == true) vm.FuncSelector.SaveToRegistry();
             DialogResult = true;
         }

@@ -587,8 +587,7 @@ namespace ORV.Controls {
         #endregion
 
         private static ORVChart2DViewController createPlotController() {
-            var controller = new ORVChart2DViewController();
-            return controller;
+            return new ORVChart2DViewController();
         }
 
         private WaterMark2BitMap WaterMark {
