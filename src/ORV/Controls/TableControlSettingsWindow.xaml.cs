@@ -59,7 +59,7 @@ namespace ORV.Controls
                 string strState = WindowState.Normal.ToString();
                 if (BrineLia.RegHelpers.ReadRegistryString(Properties.Settings.Default.RegMain, "TCSW_WindowState", ref strState))
                 {
-                    WindowState = (WindowState)Enum.Parse(typeof(WindowState), strState.ToString());
+                    WindowState = (WindowState)Enum.Parse(typeof(WindowState), strState);
                 }
                 else
                 {
@@ -93,7 +93,7 @@ namespace ORV.Controls
         public TableControlSettingsWindow()
         {
             InitializeComponent();
-            BrineLia.BrabevelWPF.ButtonsHidder.CreateHidder(this as Window);
+            BrineLia.BrabevelWPF.ButtonsHidder.CreateHidder(this);
             InitHelper();
             Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(System.Drawing.SystemColors.ButtonFace.A,
                                             System.Drawing.SystemColors.ButtonFace.R,

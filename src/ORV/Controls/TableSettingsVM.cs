@@ -19,7 +19,7 @@ namespace ORV.Controls
 		}
 
 	public TableSettingsVM(string[] headers, TableInfo tableInfo)
-	: base((System.Windows.Window)null)
+	: base(null)
 	{
 		_headers = headers;
 		TableInfoObj = tableInfo;
