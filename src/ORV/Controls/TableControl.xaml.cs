@@ -35,9 +35,7 @@ namespace ORV.Controls
 				{
 					if (!(dataGridViewColumn.HeaderText == TableViewDataContext.sRowID))
 					{
-						List<SortHeader> sortHeadersDefault = tableInfoObj.SortHeadersDefault;
-						Func<SortHeader, bool> selector = (SortHeader item) => dataGridViewColumn.HeaderText.ToString().Equals(item.Name);
-						SortHeader sortHeader = sortHeadersDefault.SingleOrDefault(selector);
+						SortHeader sortHeader = tableInfoObj.SortHeadersDefault.SingleOrDefault((SortHeader item) => dataGridViewColumn.HeaderText.Equals(item.Name));
 						if (sortHeader != null)
 						{
 							sortHeader.CanRemove = true;
@@ -59,7 +57,7 @@ namespace ORV.Controls
 					for (int j = 0; j < this.grid.CustomDgv.Columns.Count; j++)
 					{
 						DataGridViewColumn dataGridViewColumn = this.grid.CustomDgv.Columns[j];
-						if (!(dataGridViewColumn.HeaderText == TableViewDataContext.sRowID) && tableInfoObj.ShowColumns.ElementAt(i).Name == dataGridViewColumn.HeaderText.ToString())
+						if (!(dataGridViewColumn.HeaderText == TableViewDataContext.sRowID) && tableInfoObj.ShowColumns.ElementAt(i).Name == dataGridViewColumn.HeaderText)
 						{
 							flag = true;
 							break;
@@ -92,11 +90,8 @@ namespace ORV.Controls
 					DataGridViewColumn dataGridViewColumn = this.grid.CustomDgv.Columns[i];
 					if (!(dataGridViewColumn.HeaderText == TableViewDataContext.sRowID))
 					{
-						string sColumnName = dataGridViewColumn.HeaderText.ToString();
-						bool visible = dataGridViewColumn.Visible;
-						IEnumerable<ItemSelector> showColumns = tableInfoObj.ShowColumns;
-						Func<ItemSelector, bool> predicate = (ItemSelector item) => sColumnName.Equals(item.Name);
-						ItemSelector itemSelector = showColumns.Where(predicate).FirstOrDefault<ItemSelector>();
+						string sColumnName = dataGridViewColumn.HeaderText;
+						ItemSelector itemSelector = tableInfoObj.ShowColumns.Where((ItemSelector item) => sColumnName.Equals(item.Name)).FirstOrDefault<ItemSelector>();
 						if (itemSelector == null)
 						{
 							itemSelector = new ItemSelector
@@ -106,10 +101,9 @@ namespace ORV.Controls
 							};
 							tableInfoObj.ShowColumns.Add(itemSelector);
 						}
-						bool isChecked = itemSelector.IsChecked;
-						if (visible != isChecked)
+						if (dataGridViewColumn.Visible != itemSelector.IsChecked)
 						{
-							dataGridViewColumn.Visible = isChecked;
+							dataGridViewColumn.Visible = itemSelector.IsChecked;
 							flag = true;
 						}
 					}
@@ -129,10 +123,8 @@ namespace ORV.Controls
 						{
 							if (!(dataGridViewColumn2.HeaderText == TableViewDataContext.sRowID))
 							{
-								string sColumnName = dataGridViewColumn2.HeaderText.ToString();
-								IEnumerable<ItemSelector> showColumns = tableInfoObj.ShowColumns;
-								Func<ItemSelector, bool> predicate2 = (ItemSelector item) => sColumnName.Equals(item.Name);
-								ItemSelector itemSelector2 = showColumns.Where(predicate2).FirstOrDefault<ItemSelector>();
+								string sColumnName = dataGridViewColumn2.HeaderText;
+								ItemSelector itemSelector2 = tableInfoObj.ShowColumns.Where((ItemSelector item) => sColumnName.Equals(item.Name)).FirstOrDefault<ItemSelector>();
 								if (isLoad)
 								{
 									if (itemSelector2 != null && itemSelector2.Width > 0)
@@ -168,9 +160,7 @@ namespace ORV.Controls
 			{
 				if (!(dataGridViewColumn.HeaderText == TableViewDataContext.sRowID))
 				{
-					ObservableCollection<ItemSelector> showColumns = tableInfoObj.ShowColumns;
-					Func<ItemSelector, bool> selector = (ItemSelector item) => dataGridViewColumn.HeaderText.ToString().Equals(item.Name);
-					ItemSelector itemSelector = showColumns.Where(selector).FirstOrDefault<ItemSelector>();
+					ItemSelector itemSelector = tableInfoObj.ShowColumns.Where((ItemSelector item) => dataGridViewColumn.HeaderText.Equals(item.Name)).FirstOrDefault<ItemSelector>();
 					Result = (itemSelector.RealIndex == dataGridViewColumn.DisplayIndex);
 					if (!Result)
 					{
@@ -201,7 +191,7 @@ namespace ORV.Controls
 					{
 						if (!(dataGridViewColumn.HeaderText == TableViewDataContext.sRowID))
 						{
-							flag = dataGridViewColumn.HeaderText.ToString().Equals(sortHeader2.Name);
+							flag = dataGridViewColumn.HeaderText.Equals(sortHeader2.Name);
 							if (flag)
 							{
 								break;
@@ -216,14 +206,9 @@ namespace ORV.Controls
 				collectionView.Refresh();
 				for (int i = 0; i < this.grid.CustomDgv.Columns.Count; i++)
 				{
-					SortDescriptionCollection sortDescriptions = collectionView.SortDescriptions;
-					Func<SortDescription, bool> predicate = (SortDescription sortCol) => sortCol.PropertyName.Equals(this.grid.CustomDgv.Columns[i].HeaderText);
-					if (sortDescriptions.Any(predicate))
+					if (collectionView.SortDescriptions.Any((SortDescription sortCol) => sortCol.PropertyName.Equals(this.grid.CustomDgv.Columns[i].HeaderText)))
 					{
-						DataGridViewColumnHeaderCell headerCell = this.grid.CustomDgv.Columns[i].HeaderCell;
-						SortDescriptionCollection sortDescriptions2 = collectionView.SortDescriptions;
-						Func<SortDescription, bool> predicate2 = (SortDescription sc) => sc.PropertyName.Equals(this.grid.CustomDgv.Columns[i].HeaderText);
-						headerCell.SortGlyphDirection = ((sortDescriptions2.Single(predicate2).Direction == ListSortDirection.Ascending) ? SortOrder.Ascending : SortOrder.Descending);
+						this.grid.CustomDgv.Columns[i].HeaderCell.SortGlyphDirection = ((collectionView.SortDescriptions.Single((SortDescription sc) => sc.PropertyName.Equals(this.grid.CustomDgv.Columns[i].HeaderText)).Direction == ListSortDirection.Ascending) ? SortOrder.Ascending : SortOrder.Descending);
 					}
 					else
 						this.grid.CustomDgv.Columns[i].HeaderCell.SortGlyphDirection = SortOrder.None;
@@ -237,16 +222,14 @@ namespace ORV.Controls
 		{
 			TableViewDataContext tableViewDataContext = base.DataContext as TableViewDataContext;
 			DataGridViewColumn column = e.Column;
-			string sHeader = column.HeaderText.ToString();
+			string sHeader = column.HeaderText;
 			if (!(sHeader == TableViewDataContext.sRowID))
 			{
 				column.SortMode = DataGridViewColumnSortMode.Programmatic;
 				try
 				{
 					TableInfo tableInfoObj = tableViewDataContext.TableInfoObj;
-					ObservableCollection<ItemSelector> showColumns = tableInfoObj.ShowColumns;
-					Func<ItemSelector, bool> predicate = (ItemSelector item) => sHeader.Equals(item.Name);
-					ItemSelector itemSelector = showColumns.Where(predicate).FirstOrDefault<ItemSelector>();
+					ItemSelector itemSelector = tableInfoObj.ShowColumns.Where((ItemSelector item) => sHeader.Equals(item.Name)).FirstOrDefault<ItemSelector>();
 					if (itemSelector == null)
 					{
 						itemSelector = new ItemSelector
@@ -285,7 +268,7 @@ namespace ORV.Controls
 			DataGridView dataGridView = sender as DataGridView;
 			if (dataGridView != null)
 			{
-				string sHeader = dataGridView.Columns[e.ColumnIndex].HeaderText.ToString();
+				string sHeader = dataGridView.Columns[e.ColumnIndex].HeaderText;
 				if (sHeader == TableViewDataContext.sRowID)
 				{
 					return;
@@ -392,19 +375,16 @@ namespace ORV.Controls
 				{
 					if ((Keyboard.Modifiers & ModifierKeys.Shift) != ModifierKeys.Shift)
 					{
-						SortDescription sortDescription = collectionView.SortDescriptions[i];
-						if (!sortDescription.PropertyName.Equals(dGV.Columns[e.ColumnIndex].HeaderText))
+						if (!collectionView.SortDescriptions[i].PropertyName.Equals(dGV.Columns[e.ColumnIndex].HeaderText))
 						{
 							collectionView.SortDescriptions.RemoveAt(i);
 							i--;
 							continue;
 						}
 					}
-					SortDescription sortDescription2 = collectionView.SortDescriptions[i];
-					if (sortDescription2.PropertyName.Equals(dGV.Columns[e.ColumnIndex].HeaderText))
+					if (collectionView.SortDescriptions[i].PropertyName.Equals(dGV.Columns[e.ColumnIndex].HeaderText))
 					{
-						SortDescription sortDescription3 = collectionView.SortDescriptions[i];
-						ListSortDirection direction = (sortDescription3.Direction == ListSortDirection.Ascending) ? ListSortDirection.Descending : ListSortDirection.Ascending;
+						ListSortDirection direction = (collectionView.SortDescriptions[i].Direction == ListSortDirection.Ascending) ? ListSortDirection.Descending : ListSortDirection.Ascending;
 						collectionView.SortDescriptions.RemoveAt(i);
 						if (direction == ListSortDirection.Descending)
 						{
@@ -424,25 +404,20 @@ namespace ORV.Controls
 			}
 			for (int j = 0; j < dGV.Columns.Count; j++)
 			{
-				SortDescriptionCollection sortDescriptions = collectionView.SortDescriptions;
-				Func<SortDescription, bool> predicate = (SortDescription sortCol) => sortCol.PropertyName.Equals(dGV.Columns[j].HeaderText);
-				if (sortDescriptions.Any(predicate))
+				if (collectionView.SortDescriptions.Any((SortDescription sortCol) => sortCol.PropertyName.Equals(dGV.Columns[j].HeaderText)))
 				{
-					DataGridViewColumnHeaderCell headerCell = dGV.Columns[j].HeaderCell;
-					SortDescriptionCollection sortDescriptions2 = collectionView.SortDescriptions;
-					Func<SortDescription, bool> predicate2 = (SortDescription sc) => sc.PropertyName.Equals(dGV.Columns[j].HeaderText);
-					headerCell.SortGlyphDirection = ((sortDescriptions2.Single(predicate2).Direction == ListSortDirection.Ascending) ? SortOrder.Ascending : SortOrder.Descending);
+					dGV.Columns[j].HeaderCell.SortGlyphDirection = ((collectionView.SortDescriptions.Single((SortDescription sc) => sc.PropertyName.Equals(dGV.Columns[j].HeaderText)).Direction == ListSortDirection.Ascending) ? SortOrder.Ascending : SortOrder.Descending);
 				}
 				else
 					dGV.Columns[j].HeaderCell.SortGlyphDirection = SortOrder.None;
 			}
 			tableViewDataContext.TableInfoObj.SortHeaders.Clear();
-			foreach (SortDescription sortDescription4 in collectionView.SortDescriptions)
+			foreach (SortDescription sortDescription in collectionView.SortDescriptions)
 			{
 				tableViewDataContext.TableInfoObj.SortHeaders.Add(new SortHeader
 				{
-					Name = sortDescription4.PropertyName,
-					Direction = sortDescription4.Direction
+					Name = sortDescription.PropertyName,
+					Direction = sortDescription.Direction
 				});
 			}
 			this.grid.ResumeLayout();
@@ -457,7 +432,7 @@ namespace ORV.Controls
 				return;
 			}
 			DataGridViewColumn column = e.Column;
-			string sHeader = column.HeaderText.ToString();
+			string sHeader = column.HeaderText;
 			if (sHeader == TableViewDataContext.sRowID)
 			{
 				return;
@@ -465,9 +440,7 @@ namespace ORV.Controls
 			try
 			{
 				TableInfo tableInfoObj = tableViewDataContext.TableInfoObj;
-				ObservableCollection<ItemSelector> showColumns = tableInfoObj.ShowColumns;
-				Func<ItemSelector, bool> predicate = (ItemSelector item) => sHeader.Equals(item.Name);
-				ItemSelector itemSelector = showColumns.Where(predicate).FirstOrDefault<ItemSelector>();
+				ItemSelector itemSelector = tableInfoObj.ShowColumns.Where((ItemSelector item) => sHeader.Equals(item.Name)).FirstOrDefault<ItemSelector>();
 				if (itemSelector == null)
 				{
 					itemSelector = new ItemSelector
@@ -495,7 +468,7 @@ namespace ORV.Controls
 					return;
 				}
 				DataGridViewColumn column = e.Column;
-				string sHeader = column.HeaderText.ToString();
+				string sHeader = column.HeaderText;
 				if (sHeader == TableViewDataContext.sRowID)
 				{
 					return;
