@@ -177,11 +177,6 @@ namespace ORV.Controls
 			if (tableViewDataContext != null)
 			{
 				ObservableCollection<SortHeader> sortHeaders = tableViewDataContext.TableInfoObj.SortHeaders;
-				List<int> list = new List<int>();
-				foreach (SortHeader sortHeader in sortHeaders)
-				{
-					list.Add(sortHeader.GetHashCode2());
-				}
 				ICollectionView collectionView = CollectionViewSource.GetDefaultView(tableViewDataContext.View);
 				collectionView.SortDescriptions.Clear();
 				foreach (SortHeader sortHeader2 in sortHeaders)
