@@ -84,7 +84,7 @@ namespace ORV.Controls
 					this.SynchronizeColumnsInfo();
 				}
 				this.grid.SuspendLayout();
-				bool flag = false;
+				bool isVisibilityChanged = false;
 				for (int i = 0; i < this.grid.CustomDgv.Columns.Count; i++)
 				{
 					DataGridViewColumn dataGridViewColumn = this.grid.CustomDgv.Columns[i];
@@ -104,12 +104,12 @@ namespace ORV.Controls
 						if (dataGridViewColumn.Visible != itemSelector.IsChecked)
 						{
 							dataGridViewColumn.Visible = itemSelector.IsChecked;
-							flag = true;
+							isVisibilityChanged = true;
 						}
 					}
 				}
-				bool flag2 = tableInfoObj.SyncIndexColumns();
-				if (flag || flag2 || isLoad)
+				bool isIndexChanged = tableInfoObj.SyncIndexColumns();
+				if (isVisibilityChanged || isIndexChanged || isLoad)
 				{
 					this.grid.RowHeadersVisible = (this.grid.CustomDgv.Columns.GetColumnCount(DataGridViewElementStates.Visible) > 0);
 					this.grid.CustomDgv.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.DisplayedCells);
@@ -119,24 +119,24 @@ namespace ORV.Controls
 					}
 					do
 					{
-						foreach (DataGridViewColumn dataGridViewColumn2 in this.grid.CustomDgv.Columns)
+						foreach (DataGridViewColumn dataGridViewColumn in this.grid.CustomDgv.Columns)
 						{
-							if (!(dataGridViewColumn2.HeaderText == TableViewDataContext.sRowID))
+							if (!(dataGridViewColumn.HeaderText == TableViewDataContext.sRowID))
 							{
-								string sColumnName = dataGridViewColumn2.HeaderText;
-								ItemSelector itemSelector2 = tableInfoObj.ShowColumns.Where((ItemSelector item) => sColumnName.Equals(item.Name)).FirstOrDefault<ItemSelector>();
+								string sColumnName = dataGridViewColumn.HeaderText;
+								ItemSelector itemSelector = tableInfoObj.ShowColumns.Where((ItemSelector item) => sColumnName.Equals(item.Name)).FirstOrDefault<ItemSelector>();
 								if (isLoad)
 								{
-									if (itemSelector2 != null && itemSelector2.Width > 0)
+									if (itemSelector != null && itemSelector.Width > 0)
 									{
-										dataGridViewColumn2.Width = itemSelector2.Width;
+										dataGridViewColumn.Width = itemSelector.Width;
 									}
 								}
 								else
 								{
-									itemSelector2.Width = 0;
+									itemSelector.Width = 0;
 								}
-								dataGridViewColumn2.DisplayIndex = itemSelector2.RealIndex;
+								dataGridViewColumn.DisplayIndex = itemSelector.RealIndex;
 							}
 						}
 					}
@@ -179,14 +179,14 @@ namespace ORV.Controls
 				ObservableCollection<SortHeader> sortHeaders = tableViewDataContext.TableInfoObj.SortHeaders;
 				ICollectionView collectionView = CollectionViewSource.GetDefaultView(tableViewDataContext.View);
 				collectionView.SortDescriptions.Clear();
-				foreach (SortHeader sortHeader2 in sortHeaders)
+				foreach (SortHeader sortHeader in sortHeaders)
 				{
 					bool flag = false;
 					foreach (DataGridViewColumn dataGridViewColumn in this.grid.CustomDgv.Columns)
 					{
 						if (!(dataGridViewColumn.HeaderText == TableViewDataContext.sRowID))
 						{
-							flag = dataGridViewColumn.HeaderText.Equals(sortHeader2.Name);
+							flag = dataGridViewColumn.HeaderText.Equals(sortHeader.Name);
 							if (flag)
 							{
 								break;
@@ -195,7 +195,7 @@ namespace ORV.Controls
 					}
 					if (flag)
 					{
-						collectionView.SortDescriptions.Add(new SortDescription(sortHeader2.Name, sortHeader2.Direction));
+						collectionView.SortDescriptions.Add(new SortDescription(sortHeader.Name, sortHeader.Direction));
 					}
 				}
 				collectionView.Refresh();
@@ -333,10 +333,10 @@ namespace ORV.Controls
 				}
 				if (e.Control && e.KeyCode == System.Windows.Forms.Keys.S)
 				{
-					TableViewDataContext tableViewDataContext2 = base.DataContext as TableViewDataContext;
-					if (tableViewDataContext2 != null && tableViewDataContext2.OrvVM != null)
+					TableViewDataContext tableViewDataContext = base.DataContext as TableViewDataContext;
+					if (tableViewDataContext != null && tableViewDataContext.OrvVM != null)
 					{
-						tableViewDataContext2.OrvVM.SaveContentCommand.Execute(this);
+						tableViewDataContext.OrvVM.SaveContentCommand.Execute(this);
 					}
 					e.Handled = true;
 					return;
