@@ -650,7 +650,7 @@ namespace ORV
 
         private void ExtractInputValuesFormData()
         {
-            int numDimensions = _data.SingnalInputNames.Count();
+            int numDimensions = _data.SignalInputNames.Count();
 
             string format;
             ObservableCollection<InputValueSelector> temp = new ObservableCollection<InputValueSelector>();
@@ -673,7 +673,7 @@ namespace ORV
                     vals[zz] = localInpts[zz].ToString(format);
                 }
 
-                temp.Add(new InputValueSelector(_data.SingnalInputNames[n], vals));
+                temp.Add(new InputValueSelector(_data.SignalInputNames[n], vals));
             }
 
             InputValues = temp;

@@ -62,7 +62,7 @@ namespace ORV
             else
             {
                 var index = i - countFuncNames;
-				mTempHeaders.Add(data.SingnalInputNames[index]);
+				mTempHeaders.Add(data.SignalInputNames[index]);
             }
         }
     }

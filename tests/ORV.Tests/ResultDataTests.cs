@@ -54,7 +54,7 @@ public class ResultDataTests : TempFiles
         using var data = Open(Write("a.ors", string.Format(Ors, type)));
         Assert.Equal(new[] { "Net Profit", "Max/Drawdown" }, data.FuncNames);
         Assert.Equal(new[] { "Length", "Length", "Fast" }, data.InputNames);
-        Assert.Equal(new[] { "Length (MA LE)", "Length (MA LE)#1", "Fast (MA SE)" }, data.SingnalInputNames);
+        Assert.Equal(new[] { "Length (MA LE)", "Length (MA LE)#1", "Fast (MA SE)" }, data.SignalInputNames);
         Assert.Equal(new double[,] { { 10, 20, 0.1 }, { 10, 30, 0.2 } }, data.Input);
         Assert.Equal(new double[,] { { 1500.5, -300 }, { -0.25, 0 } }, data.Value);
         Assert.Equal(expected, data.DataTypeComplete);
@@ -87,7 +87,7 @@ public class ResultDataTests : TempFiles
         data.SaveAsORS(copy);
         using var reopened = Open(copy);
         Assert.Equal(data.FuncNames, reopened.FuncNames);
-        Assert.Equal(data.SingnalInputNames, reopened.SingnalInputNames);
+        Assert.Equal(data.SignalInputNames, reopened.SignalInputNames);
         Assert.Equal(data.Input, reopened.Input);
         Assert.Equal(data.Value, reopened.Value);
         Assert.Equal(data.DataTypeComplete, reopened.DataTypeComplete);
@@ -102,7 +102,7 @@ public class ResultDataTests : TempFiles
         Assert.Equal(ECriterionFunctorType.eCFT_Greater, ((OResultDataBase)data).FuncOptimizeType);
         Assert.Equal("MA Length (10...20, 10)" + Environment.NewLine + "MA Length (1...2.5, 1)", data.StrategyInfo);
         Assert.Equal(new[] { "Net Profit" }, data.FuncNames);
-        Assert.Equal(new[] { "Length (MA)", "Length (MA)#1" }, data.SingnalInputNames);
+        Assert.Equal(new[] { "Length (MA)", "Length (MA)#1" }, data.SignalInputNames);
         Assert.Equal(new double[,] { { 10, 1 }, { 20, 2.5 } }, data.Input);
         Assert.Equal(new double[,] { { 0 }, { 1 } }, data.Value);
     }

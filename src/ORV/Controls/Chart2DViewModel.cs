@@ -422,7 +422,7 @@ namespace ORV.Controls {
                 return;
             }
 
-            Model.Subtitle = ORData.SingnalInputNames[_selectedAxisXInput];
+            Model.Subtitle = ORData.SignalInputNames[_selectedAxisXInput];
             Model.IsLegendVisible = FuncSelector.IsLegendVisible;
 
             fillActualSeries();
@@ -544,7 +544,7 @@ namespace ORV.Controls {
 
         private OxyPlot.Axes.LinearAxis createXAxis() {
             var x = new LinearAxis {
-                                          Title = _data.SingnalInputNames[SelectedInputInfo.MyIndex],
+                                          Title = _data.SignalInputNames[SelectedInputInfo.MyIndex],
                                           TitleControl = GetCmb,
                                           Position = AxisPosition.Bottom,
                                           Minimum = SelectedInputInfo.MinVal,
@@ -819,7 +819,7 @@ namespace ORV.Controls {
                 if (_data == null) {
                     throw new NullReferenceException("get Inputs");
                 }
-                return _data.SingnalInputNames;
+                return _data.SignalInputNames;
             }
         }
 

@@ -54,7 +54,7 @@ namespace ORV.Controls
                     _xInp = value;
                     if (_xInp >= 0)
                     {
-                        _xName = _data.SingnalInputNames[_xInp];
+                        _xName = _data.SignalInputNames[_xInp];
                     }
 
 					OnPropertyChanged(() => SelectedAxisXInput);
@@ -81,7 +81,7 @@ namespace ORV.Controls
                         _yInp = (int)InputSelector.Count - 1;
                     if (_yInp >= 0)
                     {
-                        _yName = _data.SingnalInputNames[_yInp];
+                        _yName = _data.SignalInputNames[_yInp];
                     }
                     OnPropertyChanged(() => SelectedAxisYInput);
                     if (IsValidAxisSelect)
@@ -128,10 +128,10 @@ namespace ORV.Controls
                 if (SelectedAxisXInput == SelectedAxisYInput)
                     return false;
 
-                if (SelectedAxisXInput >= _data.SingnalInputNames.Length)
+                if (SelectedAxisXInput >= _data.SignalInputNames.Length)
                     return false;
 
-                if (SelectedAxisYInput >= _data.SingnalInputNames.Length)
+                if (SelectedAxisYInput >= _data.SignalInputNames.Length)
                     return false;
 
                 return true;
@@ -190,7 +190,7 @@ namespace ORV.Controls
 		    {
 			    if(_data==null)
 				    throw new NullReferenceException("get Inputs");
-			    return _data.SingnalInputNames;
+			    return _data.SignalInputNames;
 		    }
 	    }
         

@@ -242,7 +242,7 @@ namespace ORV.Controls
                 {
                     return _inputs[index];
                 }
-                InputInfo info = new InputInfo(AxisCount, index, _data.SingnalInputNames[index]);
+                InputInfo info = new InputInfo(AxisCount, index, _data.SignalInputNames[index]);
                 info.PropertyChanged += InputInfoOnPropertyChanged;
                 info.ComboSelectionReset += InputInfoOnComboSelectionReset;
                 if (AxisCount > 0)

@@ -18,7 +18,7 @@ namespace ORV.OResultData
         string[] FuncNames { get; }
         string[] InputNames { get; }
         string[] SignalNames { get; }
-        string[] SingnalInputNames { get; }
+        string[] SignalInputNames { get; }
         int RowCount { get; }
         double[,] Input { get; }
         double[,] Value { get; }

@@ -251,7 +251,7 @@ namespace ORV.OResultData
         public virtual string[] FuncNames { get { return _funcNames; } }
         public virtual string[] InputNames { get { return _inputNames; } }
         public virtual string[] SignalNames { get { return _signalNames; } }
-        public virtual string[] SingnalInputNames { get { return _sigInpNames; } }
+        public virtual string[] SignalInputNames { get { return _sigInpNames; } }
 
         /// <summary>
         /// The run count comes from _inputs alone; _values is read with the same row indices.

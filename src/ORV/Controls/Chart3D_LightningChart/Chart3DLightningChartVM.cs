@@ -82,7 +82,7 @@ namespace ORV.Controls.Chart3D_LightningChart {
                 if (ORData == null) {
                     return null;
                 }
-                return ORData.SingnalInputNames;
+                return ORData.SignalInputNames;
             }
         }
 
@@ -91,7 +91,7 @@ namespace ORV.Controls.Chart3D_LightningChart {
                 if (ORData == null) {
                     return null;
                 }
-                return ORData.SingnalInputNames;
+                return ORData.SignalInputNames;
             }
         }
 
@@ -117,13 +117,13 @@ namespace ORV.Controls.Chart3D_LightningChart {
 
         void SynkSelectedInputs() {
             if (ORData != null) {
-                for (int i = 0; i < ORData.SingnalInputNames.Length; i++) {
-                    if (ORData.SingnalInputNames[i] == _selectedInputNames1 && _selectedXInput != i) {
+                for (int i = 0; i < ORData.SignalInputNames.Length; i++) {
+                    if (ORData.SignalInputNames[i] == _selectedInputNames1 && _selectedXInput != i) {
                         _selectedXInput = i;
                         OnPropertyChanged(() => SelectedXInput);
                     }
 
-                    if (ORData.SingnalInputNames[i] == _selectedInputNames2 && _selectedYInput != i) {
+                    if (ORData.SignalInputNames[i] == _selectedInputNames2 && _selectedYInput != i) {
                         _selectedYInput = i;
                         OnPropertyChanged(() => SelectedYInput);
                     }
@@ -349,11 +349,11 @@ namespace ORV.Controls.Chart3D_LightningChart {
             if (ORData != null && SelectedFunc >= 0 && Functions.Count() > SelectedFunc) {
                 view3D.YAxisPrimary3D.Title.Text = Functions.ElementAt(SelectedFunc);
             }
-            if (ORData != null && SelectedXInput >= 0 && ORData.SingnalInputNames.Count() > SelectedXInput) {
-                view3D.XAxisPrimary3D.Title.Text = ORData.SingnalInputNames.ElementAt(SelectedXInput);
+            if (ORData != null && SelectedXInput >= 0 && ORData.SignalInputNames.Count() > SelectedXInput) {
+                view3D.XAxisPrimary3D.Title.Text = ORData.SignalInputNames.ElementAt(SelectedXInput);
             }
-            if (ORData != null && SelectedYInput >= 0 && ORData.SingnalInputNames.Count() > SelectedYInput) {
-                view3D.ZAxisPrimary3D.Title.Text = ORData.SingnalInputNames.ElementAt(SelectedYInput);
+            if (ORData != null && SelectedYInput >= 0 && ORData.SignalInputNames.Count() > SelectedYInput) {
+                view3D.ZAxisPrimary3D.Title.Text = ORData.SignalInputNames.ElementAt(SelectedYInput);
             }
         }
 
@@ -575,10 +575,10 @@ namespace ORV.Controls.Chart3D_LightningChart {
         #region Public methods
 
         public void InitDefault() {
-            if (ORData != null && ORData.SingnalInputNames != null && ORData.SingnalInputNames.Length >= 2) {
+            if (ORData != null && ORData.SignalInputNames != null && ORData.SignalInputNames.Length >= 2) {
                 int maxC1 = 0, maxI1 = -1;
                 int maxC2 = -1, maxI2 = 0;
-                for (int i = 0; i < ORData.SingnalInputNames.Length; i++) {
+                for (int i = 0; i < ORData.SignalInputNames.Length; i++) {
                     var countV1 = GetInputs(ORData, i).Distinct().Count();
                     if (countV1 > maxI1) {
                         if (maxI1 > -1) {
@@ -592,8 +592,8 @@ namespace ORV.Controls.Chart3D_LightningChart {
                         maxI2 = i;
                     }
                 }
-                _selectedInputNames1 = ORData.SingnalInputNames[maxC1];
-                _selectedInputNames2 = ORData.SingnalInputNames[maxI2];
+                _selectedInputNames1 = ORData.SignalInputNames[maxC1];
+                _selectedInputNames2 = ORData.SignalInputNames[maxI2];
                 OnPropertyChanged(() => SelectedInputNames1);
                 OnPropertyChanged(() => SelectedInputNames2);
                 SynkSelectedInputs();
