@@ -37,7 +37,7 @@ namespace ORV.OResultData
             _axisCount = axiscount;
             MyIndex = index;
             _combo_values = new ObservableCollection<string>();
-            ResetCombolValues();
+            ResetComboValues();
             _combo_values.CollectionChanged += ComboValuesOnCollectionChanged;
         }
 
@@ -253,13 +253,13 @@ namespace ORV.OResultData
 
         private void UpdateComboValues()
         {
-            ResetCombolValues();
+            ResetComboValues();
             string format = Values.ToArray().GetStringFormatForValues();
             foreach (double val in Values)
                 _combo_values.Add(val.ToString(format));
         }
 
-        private void ResetCombolValues()
+        private void ResetComboValues()
         {
             _combo_values.Clear();
             if (_axisCount > 0)

@@ -22,12 +22,12 @@ namespace ORV.OResultData
 		public override bool IsMCReport { get { return ReportContainer != null; } }
 
 
-		public OResultDataSOR(ref IOptimizationResultsHelper strategy_results, bool isFileMoode, out bool isError, out string error)
+		public OResultDataSOR(ref IOptimizationResultsHelper strategy_results, bool isFileMode, out bool isError, out string error)
 		{
 			inputsInfo = new List<InputHelper>();
 			isError = false;
 			error = ""; 
-			_isFileMode = isFileMoode;
+			_isFileMode = isFileMode;
 			_strategy_results = strategy_results;
 
 			try
