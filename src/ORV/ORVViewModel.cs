@@ -110,7 +110,7 @@ namespace ORV
             set
             {
                 _data = value;
-                ExtractInputValuesFormData();
+                ExtractInputValuesFromData();
                 if (_data != null)
                 {
                     StrategyInfo = _data.StrategyInfo;
@@ -648,7 +648,7 @@ namespace ORV
         /**************************************************************************************/
         /**************************************************************************************/
 
-        private void ExtractInputValuesFormData()
+        private void ExtractInputValuesFromData()
         {
             int numDimensions = _data.SignalInputNames.Count();
 
@@ -719,7 +719,7 @@ namespace ORV
         /**************************************************************************************/
         /********************* Process 3D window is Forwarded to OR3DVisualizer ***************/
         /**************************************************************************************/
-        public void Udate3DState(ORV.Controls.Chart3DState state)
+        public void Update3DState(ORV.Controls.Chart3DState state)
         {
             SliderValue = state.WaterLevelPosition; ;
             ShowWaterLevel = state.ShowWaterLevel;

@@ -662,7 +662,7 @@ namespace ORV.Controls
 					_xInp = newState.SelectedXAxis;
 					_yInp = newState.SelectedYAxis;
 					_fIdx = newState.SelectedFuncIndex;
-					_orvVM.Udate3DState(newState);
+					_orvVM.Update3DState(newState);
 
 					OnRebuidSurface(true);
 					return true;
@@ -775,7 +775,7 @@ namespace ORV.Controls
 			_xInp = backupState.SelectedXAxis;
 			_yInp = backupState.SelectedYAxis;
 			_fIdx = backupState.SelectedFuncIndex;
-			_orvVM.Udate3DState(backupState);
+			_orvVM.Update3DState(backupState);
 			OnRebuidSurface(true);
 		}
 
