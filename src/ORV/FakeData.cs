@@ -64,7 +64,7 @@ namespace ORV
                 or_wind.ShowActivated = false;
                 or_wind.ShowInTaskbar = false;
                 or_wind.Show();
-                dm.SelectedTab = 0;
+                dm.SelectedTab = ORVViewModel.SpreadSheetTab;
                 or_wind.Close();
             }
             catch (Exception ex)

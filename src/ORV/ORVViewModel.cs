@@ -313,7 +313,7 @@ namespace ORV
         {
             get
             {
-                return _SelectedTab == 1;
+                return _SelectedTab == Chart2DTab;
             }
         }
 
@@ -321,7 +321,7 @@ namespace ORV
         {
             get
             {
-                return _SelectedTab != 0;
+                return _SelectedTab != SpreadSheetTab;
             }
         }
         /**************************************************************************************/
