@@ -40,7 +40,7 @@ namespace ORV
                 ORVWindow reportWindow = _window = new ORVWindow(model);
                 reportWindow.Closed += (s, e) => _window = null;
                 Trace.TraceInformation("ShowReport: Window created");
-                WindowInteropHelper interopHelper = new WindowInteropHelper((Window)reportWindow);
+                WindowInteropHelper interopHelper = new WindowInteropHelper(reportWindow);
                 // Making the host's window the owner keeps the report above it and ties the report
                 // to it.
                 interopHelper.Owner = new System.IntPtr(hWnd);
@@ -63,13 +63,13 @@ namespace ORV
                 MessageBox.Show(Properties.Resources.OutOfMemoty, model != null ? model.Title : ProductPathInfo.ProductPathInfo.ProductName, MessageBoxButton.OK, MessageBoxImage.Hand);
                 // The trace entry puts the message and the stack trace on either side of a
                 // carriage return.
-                Trace.TraceError(string.Format("{0}\r{1}", (object)ex.Message, (object)ex.StackTrace));
+                Trace.TraceError(string.Format("{0}\r{1}", ex.Message, ex.StackTrace));
                 Utils.ReleaseComRef(optResults);
             }
             catch (System.Exception ex)
       {
                 MessageBox.Show(ex.Message, model != null ? model.Title : ProductPathInfo.ProductPathInfo.ProductName, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.OK);
-                Trace.TraceError(string.Format("{0}\r{1}", (object)ex.Message, (object)ex.StackTrace));
+                Trace.TraceError(string.Format("{0}\r{1}", ex.Message, ex.StackTrace));
                 Utils.ReleaseComRef(optResults);
       }
     }
@@ -83,7 +83,7 @@ namespace ORV
         public void DoEvents()
         {
             DispatcherFrame dispatcherFrame = new DispatcherFrame();
-            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, (Delegate)new DispatcherOperationCallback(this.ExitFrame), (object)dispatcherFrame);
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new DispatcherOperationCallback(this.ExitFrame), dispatcherFrame);
             Dispatcher.PushFrame(dispatcherFrame);
         }
 
@@ -93,7 +93,7 @@ namespace ORV
         public object ExitFrame(object f)
     {
       ((DispatcherFrame) f).Continue = false;
-      return (object) null;
+      return null;
     }
 
     private ORVWindow _window;
