@@ -314,13 +314,13 @@ namespace ORV.OResultData
                         // StringHelpers.GetStringFormatDoubleCountForValue, and NaN becomes 0.
                         if (IsNormalizeDataToDetectHollow && !IsNormalizeData)
                         {
-                            orig1 = (decimal?)(double.IsNaN(this._inputs[0, i]) ? (decimal?)(0) : (decimal)Math.Round(this._inputs[0, i],
-                                StringHelpers.GetStringFormatDoubleCountForValue(this._inputs[0, i], 0, 10, 0, null, true)));
+                            orig1 = double.IsNaN(this._inputs[0, i]) ? (decimal?)0 : (decimal)Math.Round(this._inputs[0, i],
+                                StringHelpers.GetStringFormatDoubleCountForValue(this._inputs[0, i], 0, 10, 0, null, true));
                             orig_val1 = orig1;
                         }
                         else
                         {
-                            orig1 = (decimal?)(decimal)this._inputs[0, i];
+                            orig1 = (decimal)this._inputs[0, i];
                             orig_val1 = orig1;
                         }
                         
@@ -330,12 +330,12 @@ namespace ORV.OResultData
                             prev_val=orig1;
                             if (IsNormalizeDataToDetectHollow && !IsNormalizeData)
                             {
-                                orig1 = (decimal?)(double.IsNaN(this._inputs[j, i]) ? (decimal?)(0) : (decimal)Math.Round(this._inputs[j, i],
-                                    StringHelpers.GetStringFormatDoubleCountForValue(this._inputs[j, i], 0, 10, 0, null, true)));
+                                orig1 = double.IsNaN(this._inputs[j, i]) ? (decimal?)0 : (decimal)Math.Round(this._inputs[j, i],
+                                    StringHelpers.GetStringFormatDoubleCountForValue(this._inputs[j, i], 0, 10, 0, null, true));
                             }
                             else
                             {
-                                orig1 = (decimal?)(decimal)this._inputs[j, i];
+                                orig1 = (decimal)this._inputs[j, i];
                             }
                             // Rows that repeat the last distinct value, after any rounding, while
                             // other columns vary are passed over.

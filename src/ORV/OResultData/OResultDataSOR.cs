@@ -248,7 +248,7 @@ namespace ORV.OResultData
 		public override sealed void SaveAsMCReport(string filename)
 		{
 			if(ReportContainer != null)
-				(ReportContainer).SaveMCReport(filename);
+				ReportContainer.SaveMCReport(filename);
 		}
 
 		public override sealed void ApplyRow(int row_index, System.Windows.Window owner)

@@ -39,7 +39,7 @@ namespace ORV.OResultData
 		/// A flat series, or an empty one (NaN compares false), reports 100.0, so Interval is never
 		/// zero.
 		/// </summary>
-		public double Interval { get{ update(); return (_max > _min) ? (double)_max-(double)_min : 100.0; } }
+		public double Interval { get{ update(); return (_max > _min) ? _max-_min : 100.0; } }
 		public int Length { get { return _original_values.Count; } }
 
 		/// <summary>
