@@ -363,7 +363,7 @@ namespace ORV
         /**************************************************************************************/
 
         private ORVViewModel(ContextInfo cInfo = null,bool isFileMode = false)
-            : base((Window)null)
+            : base(null)
         {
             _cInfo = cInfo;
             _isFileMode = isFileMode;
@@ -721,7 +721,7 @@ namespace ORV
         /**************************************************************************************/
         public void Update3DState(ORV.Controls.Chart3DState state)
         {
-            SliderValue = state.WaterLevelPosition; ;
+            SliderValue = state.WaterLevelPosition;
             ShowWaterLevel = state.ShowWaterLevel;
             ShowGrid = state.ShowGrid;
         }

@@ -178,7 +178,7 @@ namespace ORV
 
                     string windowState = System.Windows.WindowState.Normal.ToString();
                     if (RegHelpers.ReadRegistryString(Settings.Default.RegMain, "ORVW_WindowState", ref windowState))
-                        this.WindowState = (WindowState)Enum.Parse(typeof(WindowState), windowState.ToString());
+                        this.WindowState = (WindowState)Enum.Parse(typeof(WindowState), windowState);
                     else
                         this.WindowState = WindowState.Normal;
 
@@ -197,7 +197,7 @@ namespace ORV
 
                                 var top = area.Y + screen.WorkingArea.Height - WindowPosLegacy.Height;
                                 IntPtr windowHandle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
-                                PerMonitorDPIWindow.SetWindowPos(windowHandle, IntPtr.Zero, WindowPosLegacy.Left, (int) top, WindowPosLegacy.Width, WindowPosLegacy.Height,
+                                PerMonitorDPIWindow.SetWindowPos(windowHandle, IntPtr.Zero, WindowPosLegacy.Left, top, WindowPosLegacy.Width, WindowPosLegacy.Height,
                                                                  SetWindowPosFlags.ASYNCWINDOWPOS);
                             }
                     }

@@ -19,7 +19,7 @@ namespace ORV
             InitializeComponent();
             DataContext = model;
             var con3dvm = model.Chart3DLightningChartContext;
-            ucChart3d.DataContext = (con3dvm);
+            ucChart3d.DataContext = con3dvm;
 
             if (!string.IsNullOrEmpty(model.SettingsFile))
                  con3dvm.LoadState(model.SettingsFile);
