@@ -10,7 +10,6 @@ namespace ORV
     using ProductPathInfo;
     using BrineLia.SyraRia;
     using BrineLia;
-    using BrineLia;
     using System.Data;
     using System.Linq;
     using ORV.Controls.Chart3D_LightningChart;
