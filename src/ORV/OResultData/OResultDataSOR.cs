@@ -230,8 +230,7 @@ namespace ORV.OResultData
 				{
 					int count = 0;
 					string ns = caption;
-					string foundStr;
-					while ((foundStr = _inputNames.FirstOrDefault(s => s == ns)) != null)
+					while (_inputNames.FirstOrDefault(s => s == ns) != null)
 						ns = caption + "#" + (++count).ToString(CultureInfo.InvariantCulture);
 
 					_inputNames[i - fcnt] = ns;
