@@ -137,13 +137,13 @@ namespace ORV
             // bound DataRowView and IndexOf turns it into the row's index in the underlying table,
             // which both the chart and the model use.
             var row = (this.ucChartTb.grid.CustomDgv.Rows[selected_row].DataBoundItem as System.Data.DataRowView).Row;
-            var isScrollTopRow = (this.ucChartTb.DataContext as TableViewDataContext).View.Table.Rows.IndexOf(row);
+            var rowIndex = (this.ucChartTb.DataContext as TableViewDataContext).View.Table.Rows.IndexOf(row);
 
             var chartContext = ucChart2d.DataContext as Chart2DViewModel;
             if (chartContext != null)
-                chartContext.FixInputRow(isScrollTopRow);
+                chartContext.FixInputRow(rowIndex);
             
-            model.ApplyRow(isScrollTopRow, Window.GetWindow(this));
+            model.ApplyRow(rowIndex, Window.GetWindow(this));
         }
 
         #endregion
