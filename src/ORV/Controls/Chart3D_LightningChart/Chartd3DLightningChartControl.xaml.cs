@@ -84,7 +84,7 @@ namespace ORV.Controls.Chart3D_LightningChart
         /// но при отсутствии отстоящих на 1 "слой" (иначе сплошных данных просто нет)
         /// </summary>
         public bool _isFirstView = true; 
-        private DawHelper helper = new DawHelper();
+        private DrawHelper helper = new DrawHelper();
         #endregion
 
 
