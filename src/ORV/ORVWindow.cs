@@ -41,7 +41,7 @@ namespace ORV
                 DataContext = model;
                 InitHelper();
 
-                BrineLia.BrabevelWPF.ButtonsHidder.CreateHidder(this, true, false);
+                BrineLia.BrabevelWPF.ButtonsHider.CreateHider(this, true, false);
 
                 ucChartTb.DataContext = model.SpreadsheetDataContext;
                 ucChartTb.Loaded += ucChartTb_Loaded;

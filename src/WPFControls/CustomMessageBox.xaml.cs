@@ -98,7 +98,7 @@ namespace WPFControls
 			MaxWidth = !double.IsNaN(maxWindowWidth) && !double.IsInfinity(maxWindowWidth) && maxWindowWidth >= 0 ? maxWindowWidth : double.PositiveInfinity;
 			CtrlScrollContent.MaxHeight = !double.IsNaN(maxScrollContentHeight) && !double.IsInfinity(maxScrollContentHeight) && maxScrollContentHeight >= 0 ? maxScrollContentHeight : double.PositiveInfinity;
 
-			ButtonsHidder.CreateHidder(this);
+			ButtonsHider.CreateHider(this);
 
 			CustomViewPosition = customViewPosition;
 			CustomView = customView;

@@ -23,7 +23,7 @@ namespace ORV.Controls
             try
             {
                 InitializeComponent();
-                ButtonsHidder.CreateHidder(this);
+                ButtonsHider.CreateHider(this);
                 InitHelper();
                 this.Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(System.Drawing.SystemColors.ButtonFace.A, System.Drawing.SystemColors.ButtonFace.R, System.Drawing.SystemColors.ButtonFace.G, System.Drawing.SystemColors.ButtonFace.B));
             }

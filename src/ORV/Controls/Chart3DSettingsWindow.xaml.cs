@@ -10,7 +10,7 @@ namespace ORV.Controls
 		public Chart3DSettingsWindow()
 		{
 			InitializeComponent();
-			BrineLia.BrabevelWPF.ButtonsHidder.CreateHidder(this);
+			BrineLia.BrabevelWPF.ButtonsHider.CreateHider(this);
 			Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(System.Drawing.SystemColors.ButtonFace.A, System.Drawing.SystemColors.ButtonFace.R, System.Drawing.SystemColors.ButtonFace.G, System.Drawing.SystemColors.ButtonFace.B));
 		}
 

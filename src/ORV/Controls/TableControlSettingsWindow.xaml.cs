@@ -93,7 +93,7 @@ namespace ORV.Controls
         public TableControlSettingsWindow()
         {
             InitializeComponent();
-            BrineLia.BrabevelWPF.ButtonsHidder.CreateHidder(this);
+            BrineLia.BrabevelWPF.ButtonsHider.CreateHider(this);
             InitHelper();
             Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(System.Drawing.SystemColors.ButtonFace.A,
                                             System.Drawing.SystemColors.ButtonFace.R,

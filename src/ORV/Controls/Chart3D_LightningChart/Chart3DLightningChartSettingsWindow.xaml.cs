@@ -28,7 +28,7 @@ namespace ORV.Controls.Chart3D_LightningChart
         public Chart3DLightningChartSettingsWindow()
         {
             InitializeComponent();
-            ButtonsHidder.CreateHidder(this);
+            ButtonsHider.CreateHider(this);
 
             InitHelper();
             Background =

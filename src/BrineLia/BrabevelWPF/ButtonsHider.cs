@@ -1,6 +1,6 @@
 /*
  * Removes the caption buttons and the icon from a WPF window once its native handle exists.
- * CreateHidder hooks the window's SourceInitialized event. When that event fires, the handler
+ * CreateHider hooks the window's SourceInitialized event. When that event fires, the handler
  * clears the maximize and minimize style bits and greys the matching system-menu items, and it
  * greys Size for non-resizable windows. For the icon case it sets the modal-frame extended style
  * and clears both icons. A final SetWindowPos with SWP_FRAMECHANGED makes the frame redraw with
@@ -13,7 +13,7 @@ using System.Windows.Interop;
 
 namespace BrineLia.BrabevelWPF
 {
-    public class ButtonsHidder
+    public class ButtonsHider
     {
         [DllImport("user32.dll")]
         private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
@@ -58,24 +58,24 @@ namespace BrineLia.BrabevelWPF
         private bool HideDialogIcon = false;
         private bool HideButtons = false;
 
-        private ButtonsHidder() { }
+        private ButtonsHider() { }
         /// <summary>
         /// The event subscription keeps this object alive as long as the window, so callers need
         /// not hold the returned instance.
         /// </summary>
-        private ButtonsHidder(Window _owner) { owner = _owner; owner.SourceInitialized += new EventHandler(Owner_SourceInitialized); }
-        public static ButtonsHidder CreateHidder(Window owner)
+        private ButtonsHider(Window _owner) { owner = _owner; owner.SourceInitialized += new EventHandler(Owner_SourceInitialized); }
+        public static ButtonsHider CreateHider(Window owner)
         {
-            return CreateHidder(owner, true, true);
+            return CreateHider(owner, true, true);
         }
 
         /// <summary>
         /// Must be called before the window's native handle is created; a handler added after
         /// SourceInitialized has fired never runs.
         /// </summary>
-        public static ButtonsHidder CreateHidder(Window owner, bool bHideDialogIcon, bool bHideButtons)
+        public static ButtonsHider CreateHider(Window owner, bool bHideDialogIcon, bool bHideButtons)
         {
-            return new ButtonsHidder(owner) { HideDialogIcon = bHideDialogIcon, HideButtons = bHideButtons };
+            return new ButtonsHider(owner) { HideDialogIcon = bHideDialogIcon, HideButtons = bHideButtons };
         }
 
         void Owner_SourceInitialized(object sender, EventArgs e)
