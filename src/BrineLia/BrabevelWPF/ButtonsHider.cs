@@ -99,13 +99,13 @@ namespace BrineLia.BrabevelWPF
             // option is set.
             if (owner.ResizeMode == ResizeMode.NoResize) EnableMenuItem(sysMenu, SC_SIZE, MF_GRAYED);
 
-            int oldStyle_ = -1;
+            int oldExStyle = -1;
             if (HideDialogIcon)
             {
-                oldStyle_ = GetWindowLong(handle, GWL_EXSTYLE);
+                oldExStyle = GetWindowLong(handle, GWL_EXSTYLE);
                 // Adding the modal-frame extended style and clearing the small and big icons
                 // together is what hides the title-bar icon.
-                SetWindowLong(handle, GWL_EXSTYLE, oldStyle_ | WS_EX_DLGMODALFRAME);
+                SetWindowLong(handle, GWL_EXSTYLE, oldExStyle | WS_EX_DLGMODALFRAME);
 
                 SendMessage(handle, WM_SETICON, (IntPtr)ICON_SMALL, IntPtr.Zero);
                 SendMessage(handle, WM_SETICON, (IntPtr)ICON_BIG, IntPtr.Zero);
