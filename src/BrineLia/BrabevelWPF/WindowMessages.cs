@@ -1,4 +1,3 @@
-// В проекте WindowMessages.cs из BrineLia
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Diagnostics;
