@@ -29,7 +29,7 @@ namespace BrineLia.BrabevelWPF
 
         private InputCommandBinding[] GetCommands(OxyInputGesture gesture)
         {
-            return this.InputCommandBindings.Where((InputCommandBinding icb) => icb.Gesture.Equals(gesture)).ToArray<InputCommandBinding>();
+            return this.InputCommandBindings.Where(icb => icb.Gesture.Equals(gesture)).ToArray();
         }
 
         public sealed override bool HandleGesture(IView view, OxyInputGesture gesture, OxyInputEventArgs args)
@@ -39,8 +39,7 @@ namespace BrineLia.BrabevelWPF
             InputCommandBinding[] commands = GetCommands(gesture);
             foreach (InputCommandBinding icb in commands)
             {
-                var command_handled = HandleCommand(icb.Command, view, args);
-                if (!command_handled)
+                if (!HandleCommand(icb.Command, view, args))
                 {
                     handled = false;
                 }
