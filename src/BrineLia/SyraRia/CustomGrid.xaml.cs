@@ -360,7 +360,7 @@ namespace BrineLia.SyraRia {
 					CustomHorizontalScroll.Value = horizScrollCount;
 				}
 				double unitWidth = CustomDgv.Columns.GetColumnCount(DataGridViewElementStates.Visible) > 0 ? ((double)CustomDgv.Columns.GetColumnsWidth(DataGridViewElementStates.Visible) /
-					(double)CustomDgv.Columns.GetColumnCount(DataGridViewElementStates.Visible)) / 100D : 0;
+					CustomDgv.Columns.GetColumnCount(DataGridViewElementStates.Visible)) / 100D : 0;
 				CustomHorizontalScroll.SmallChange = unitWidth > 1 ? unitWidth : 1;
 				CustomHorizontalScroll.Maximum = horizScrollCount;
 			}else {
