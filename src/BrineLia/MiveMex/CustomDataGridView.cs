@@ -117,7 +117,7 @@ namespace BrineLia.MiveMex
                 if (hti.Type == DataGridViewHitTestType.ColumnHeader && (e.Button & MouseButtons.Left) == MouseButtons.Left &&
                     this.AllowUserToOrderColumns)
                 {
-                    // берём image shapshot столбца
+                    // берём image snapshot столбца
                     var r = this.GetCellDisplayRectangle(this.MouseDownColumnIndex, this.MouseDownRowIndex, true);
 
                     this.MouseDownColumnImage = GetBitmapByRectangle(r);
