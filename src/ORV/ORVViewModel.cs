@@ -848,9 +848,9 @@ namespace ORV
                     {
                         Chart2DContext.Copy2ClipboardAsPNG();
                     }
-                    else if(control is ORV.Controls.Chart3D_LightningChart.Chartd3DLightningChartControl)
+                    else if(control is ORV.Controls.Chart3D_LightningChart.Chart3DLightningChartControl)
                     {
-                        (control as ORV.Controls.Chart3D_LightningChart.Chartd3DLightningChartControl).Copy2ClipboardAsPNG();
+                        (control as ORV.Controls.Chart3D_LightningChart.Chart3DLightningChartControl).Copy2ClipboardAsPNG();
                     }
                 });
             }
@@ -864,7 +864,7 @@ namespace ORV
             {
                 return new BaseCommand((object control) =>
                 {
-                    if (control is ORV.Controls.Chart3D_LightningChart.Chartd3DLightningChartControl)
+                    if (control is ORV.Controls.Chart3D_LightningChart.Chart3DLightningChartControl)
                     {
                         Chart3DLightningChartContext.AddORSFile();
                     }
@@ -891,7 +891,7 @@ namespace ORV
                     {
                         Chart2DContext.ShowSettings(owner);
                     }
-                    else if (control is ORV.Controls.Chart3D_LightningChart.Chartd3DLightningChartControl)
+                    else if (control is ORV.Controls.Chart3D_LightningChart.Chart3DLightningChartControl)
                     {
                         Show3DChartLightningChartSettings(owner);
                     }
@@ -913,7 +913,7 @@ namespace ORV
                     {
                         CreateChart2DWindow();
                     }
-                    else if (control is ORV.Controls.Chart3D_LightningChart.Chartd3DLightningChartControl)
+                    else if (control is ORV.Controls.Chart3D_LightningChart.Chart3DLightningChartControl)
                     {
                         CreateChart3DWindow();
                     }
@@ -954,7 +954,7 @@ namespace ORV
                     }
                     else if(control is TableControl ||
                        control is ORV.Controls.Chart2DControl ||
-                       control is ORV.Controls.Chart3D_LightningChart.Chartd3DLightningChartControl)
+                       control is ORV.Controls.Chart3D_LightningChart.Chart3DLightningChartControl)
                     {
                         if (control is TableControl)
                         {
@@ -983,13 +983,13 @@ namespace ORV
                         dialog.Filter += string.Format("|{0}|*.csv", Resources.FileFilter_csv);
                         fileTypes.Add(FileType.csv);
 
-                        if (ctrl is ORV.Controls.Chart2DControl || ctrl is ORV.Controls.Chart3D_LightningChart.Chartd3DLightningChartControl)
+                        if (ctrl is ORV.Controls.Chart2DControl || ctrl is ORV.Controls.Chart3D_LightningChart.Chart3DLightningChartControl)
                         {
                             dialog.Filter += string.Format("|{0}|*.png", Resources.FileFilter_png);
                             fileTypes.Add(FileType.png);
                         }
 
-                        dialog.DefaultExt = ctrl is ORV.Controls.Chart2DControl || ctrl is ORV.Controls.Chart3D_LightningChart.Chartd3DLightningChartControl ? ".png" : _data.IsMCReport ? ".MCReport" : ".csv";
+                        dialog.DefaultExt = ctrl is ORV.Controls.Chart2DControl || ctrl is ORV.Controls.Chart3D_LightningChart.Chart3DLightningChartControl ? ".png" : _data.IsMCReport ? ".MCReport" : ".csv";
                         UseDefaultExtAsFilterIndex(dialog);
                         dialog.AddExtension = true;
                         
@@ -1015,9 +1015,9 @@ namespace ORV
                                     {
                                         Chart2DContext.SaveAsPNG(dialog.FileName);
                                     }
-                                    else if(ctrl is ORV.Controls.Chart3D_LightningChart.Chartd3DLightningChartControl)
+                                    else if(ctrl is ORV.Controls.Chart3D_LightningChart.Chart3DLightningChartControl)
                                     {
-                                        (ctrl as ORV.Controls.Chart3D_LightningChart.Chartd3DLightningChartControl).SaveAsPng(dialog.FileName);
+                                        (ctrl as ORV.Controls.Chart3D_LightningChart.Chart3DLightningChartControl).SaveAsPng(dialog.FileName);
                                     }
                                     break;
                                 case FileType.ors:

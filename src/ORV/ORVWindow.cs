@@ -52,7 +52,7 @@ namespace ORV
                 ORV.Controls.Chart3D_LightningChart.LicenseLigtningChart.Instance.Activate();
                 if (!ORV.Controls.Chart3D_LightningChart.LicenseLigtningChart.Instance.IsError)
                 {
-                    Chartd3DLightningChartControl cc = new Chartd3DLightningChartControl() { Name = "ucChart3dLightningChart" };
+                    Chart3DLightningChartControl cc = new Chart3DLightningChartControl() { Name = "ucChart3dLightningChart" };
                     cc.DataContext = model.Chart3DLightningChartContext;
                     Window window = new Window() { Width = 1, Height = 1, ShowInTaskbar = false, Top = -10e6, Left = -10e7, Content = cc };
                     window.Show();
@@ -242,7 +242,7 @@ namespace ORV
             }
             if (!LicenseLigtningChart.Instance.IsError)
             {
-                var lc3d = ucChart3d.Content as Chartd3DLightningChartControl;
+                var lc3d = ucChart3d.Content as Chart3DLightningChartControl;
                 if (lc3d != null)
                 {
                     lc3d.Dispose();

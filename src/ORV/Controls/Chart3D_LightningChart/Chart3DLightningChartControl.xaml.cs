@@ -26,16 +26,16 @@ using System.IO;
 namespace ORV.Controls.Chart3D_LightningChart
 {
     /// <summary>
-    /// Interaction logic for Chartd3DLightningChartControl.xaml
+    /// Interaction logic for Chart3DLightningChartControl.xaml
     /// </summary>
-    public partial class Chartd3DLightningChartControl : UserControl, IDisposable
+    public partial class Chart3DLightningChartControl : UserControl, IDisposable
     {
 
         #region Поля и свойства
 
         #region Зависимости
 
-        public static readonly DependencyProperty LabelPositionsProperty = DependencyProperty.Register("LabelPositions", typeof(string), typeof(Chartd3DLightningChartControl), new UIPropertyMetadata(string.Empty));
+        public static readonly DependencyProperty LabelPositionsProperty = DependencyProperty.Register("LabelPositions", typeof(string), typeof(Chart3DLightningChartControl), new UIPropertyMetadata(string.Empty));
         
         #region Координаты
 
@@ -93,11 +93,11 @@ namespace ORV.Controls.Chart3D_LightningChart
         /// <summary>
         /// Конструктор
         /// </summary>
-        public Chartd3DLightningChartControl()
+        public Chart3DLightningChartControl()
         {
             InitializeComponent();
-            Loaded += new RoutedEventHandler(Chartd3DLightningChartControl_Loaded);
-            DataContextChanged += Chartd3DLightningChartControl_DataContextChanged;
+            Loaded += new RoutedEventHandler(Chart3DLightningChartControl_Loaded);
+            DataContextChanged += Chart3DLightningChartControl_DataContextChanged;
             if (SynchronizationContext.Current == null || !(SynchronizationContext.Current is System.Windows.Threading.DispatcherSynchronizationContext))
                 SynchronizationContext.SetSynchronizationContext(new System.Windows.Threading.DispatcherSynchronizationContext());
             this.syncContext = SynchronizationContext.Current;
@@ -522,7 +522,7 @@ namespace ORV.Controls.Chart3D_LightningChart
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void Chartd3DLightningChartControl_Loaded(object sender, RoutedEventArgs e)
+        void Chart3DLightningChartControl_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -596,7 +596,7 @@ namespace ORV.Controls.Chart3D_LightningChart
             chart.EndUpdate();
         }
 
-        private void Chartd3DLightningChartControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void Chart3DLightningChartControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (e.OldValue is Chart3DLightningChartVM dContext)
             {
