@@ -432,7 +432,7 @@ namespace ORV.Controls
 			foreach (var entry in _maker)
 			{
 				//ищем
-				foreach (var vertex in entry.VisblePoints)
+				foreach (var vertex in entry.VisiblePoints)
 				{
 					var v = mousePt - vertex.point;
 					double l2 = v.LengthSquared;

@@ -15,8 +15,8 @@ namespace ORV.Controls
         DataRange Range { get; set; }
         void UpdateCamera(Camera camera);
         void UpdateProjectionMatrix(TransformMatrix transform);
-        List<SurfaceMaker.Vertex3D> VisblePoints { get; }
-        double WaterLevelPosiotn { get; }
+        List<SurfaceMaker.Vertex3D> VisiblePoints { get; }
+        double WaterLevelPosition { get; }
         IEnumerable<Geometry> WireFrameSurfaceModel { get; }
     }
 }

@@ -342,7 +342,7 @@ namespace ORV.Controls{
             }
         }
 
-        public override List<Vertex3D> VisblePoints {
+        public override List<Vertex3D> VisiblePoints {
             get {
                 makeVisiblePoints();
                 return _visiblePoints;

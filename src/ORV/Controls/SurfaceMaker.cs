@@ -27,7 +27,7 @@ namespace ORV.Controls
         protected int _rows;    // x
         protected int _cols;    // y
 
-        public abstract List<Vertex3D> VisblePoints { get; }                    // вернет только видимые точки
+        public abstract List<Vertex3D> VisiblePoints { get; }                    // вернет только видимые точки
 
         private double _wlRelAltitude;                // высота поверхности воды
 
@@ -396,7 +396,7 @@ namespace ORV.Controls
             return model;
         }
 
-        public double WaterLevelPosiotn
+        public double WaterLevelPosition
         {
             get { return zMin + ZRange * _wlRelAltitude; }
         }

@@ -83,7 +83,7 @@ namespace ORV.Controls.Chart3D
 			return model;
 		}
 
-		public override List<Vertex3D> VisblePoints
+		public override List<Vertex3D> VisiblePoints
 		{
 			get
 			{
