@@ -97,13 +97,13 @@ namespace ORV.Controls
 			get
 			{
 				// one rotation turns the bar, built along X, to the direction; about Y when it is -X
-				var angle = Vector3D.AngleBetween(new Vector3D(1, 0, 0), Dirrection);
-				var axis = Vector3D.CrossProduct(new Vector3D(1, 0, 0), Dirrection);
+				var angle = Vector3D.AngleBetween(new Vector3D(1, 0, 0), Direction);
+				var axis = Vector3D.CrossProduct(new Vector3D(1, 0, 0), Direction);
 
 				var matrix = new Matrix3D();
 				if (axis.Length > 0)
 					matrix.Rotate(new Quaternion(axis, angle));
-				else if (Dirrection.X < 0)
+				else if (Direction.X < 0)
 					matrix.Rotate(new Quaternion(new Vector3D(0, 1, 0), 180));
 
 				matrix.Translate(new Vector3D(From.X, From.Y, From.Z));
@@ -129,7 +129,7 @@ namespace ORV.Controls
 			get { return To - From; }
 		}
 
-		public Vector3D Dirrection
+		public Vector3D Direction
 		{
 			get
 			{
