@@ -38,13 +38,13 @@ namespace ORV.Chart3D
 
         public event EventHandler OnMouseLeftUp;
 
-        public event MouseButtonEventHandler OnLMouseDobleClick;
+        public event MouseButtonEventHandler OnLMouseDoubleClick;
 
         public event EventHandler TransformChanged;
 
-        protected void NotifyOnLMouseDobleClick(object sender, MouseButtonEventArgs mouseButtonEventArgs)
+        protected void NotifyOnLMouseDoubleClick(object sender, MouseButtonEventArgs mouseButtonEventArgs)
         {
-            var handler = OnLMouseDobleClick;
+            var handler = OnLMouseDoubleClick;
             if (handler != null) handler(this, mouseButtonEventArgs);
         }
 
@@ -148,7 +148,7 @@ namespace ORV.Chart3D
             is_mouseCaptured = false;            
             NotifyOnMouseLeftUp();
             _transform.OnLBtnUp();
-            NotifyOnLMouseDobleClick(sender, e);
+            NotifyOnLMouseDoubleClick(sender, e);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace ORV.Controls
 			CanvasOn3D.ToolTip = popup;
 			_trackball.TransformChanged += (sender, args) => TransformChart();
 			_trackball.OnMouseLeftUp += (sender, args) => Update2DWireframeModel();
-			_trackball.OnLMouseDobleClick += TrackballOnOnLMouseDobleClick;
+			_trackball.OnLMouseDoubleClick += TrackballOnLMouseDoubleClick;
 			CanvasOn3D.MouseRightButtonDown += MouseRDownHandler;
 			CanvasOn3D.MouseRightButtonUp += MouseRUpHandler;
 			CanvasOn3D.MouseMove += CanvasOn3DOnMouseMove;
@@ -313,7 +313,7 @@ namespace ORV.Controls
 		{
 		}
 
-		private void TrackballOnOnLMouseDobleClick(object sender, MouseEventArgs e)
+		private void TrackballOnLMouseDoubleClick(object sender, MouseEventArgs e)
 		{
 			var mousPos = e.GetPosition(MainViewport);
 			if (_viewModel != null && _viewModel.Surface != null)
