@@ -113,7 +113,7 @@ namespace ORV.Controls{
         private void fillNormals() {
             for (int i = 0; i < _rows; i++) {
                 for (int j = 0; j < _cols; j++) {
-                    Vertex3D v=m_vertices[verexIdx(i,j)];
+                    Vertex3D v=m_vertices[vertexIdx(i,j)];
                     if(v!=null){
                         v.normal=avgNormal(normalsForVertex(i,j));
                     }
@@ -520,10 +520,10 @@ namespace ORV.Controls{
         private void fillRectangles() {
             for(int r=0;r<_rows-1;r++){
                 for(int c=0;c<_cols-1;c++){
-                    int v00idx=verexIdx(r,c);
-                    int v01idx=verexIdx(r,c+1);
-                    int v11idx = verexIdx(r + 1, c + 1);
-                    int v10idx = verexIdx(r + 1, c);
+                    int v00idx=vertexIdx(r,c);
+                    int v01idx=vertexIdx(r,c+1);
+                    int v11idx = vertexIdx(r + 1, c + 1);
+                    int v10idx = vertexIdx(r + 1, c);
 
                     if (m_vertices[v00idx] != null && m_vertices[v01idx] != null && m_vertices[v10idx] != null && m_vertices[v11idx] != null) {
                         _rectangles.Add(new PlainRect(v00idx, v01idx, v11idx, v10idx, m_vertices){textureMapping=_textureMapping});

@@ -81,14 +81,14 @@ namespace ORV.Controls
             for (int y = 0; y < _rows; y++)
                 for (int x = 0; x < _cols; x++)
                 {
-                    if (funcGrid[y, x, _selectedFuncIndex] == null || m_vertices[verexIdx(y, x)] == null)
+                    if (funcGrid[y, x, _selectedFuncIndex] == null || m_vertices[vertexIdx(y, x)] == null)
                         continue;
                     SetZ(y, x, funcGrid[y, x, _selectedFuncIndex].Value);
                 }
         }
         #endregion
 
-        protected int verexIdx(int row, int col)
+        protected int vertexIdx(int row, int col)
         {
             return row * _cols + col;
         }
@@ -96,7 +96,7 @@ namespace ORV.Controls
         {
             try
             {
-                Vertex3D vertex = m_vertices[verexIdx(row, col)];
+                Vertex3D vertex = m_vertices[vertexIdx(row, col)];
                 if (vertex == null)
                 {
                     vertex = new Vertex3D(-1, -1, -1);
@@ -115,7 +115,7 @@ namespace ORV.Controls
         /// </summary>
         protected void SetPoint(int row, int col, double x, double y, double z, int _ors_row)
         {
-            int idx = verexIdx(row, col);
+            int idx = vertexIdx(row, col);
 
             Vertex3D v = new Vertex3D(row, col, _ors_row);
             v.position = new Point3D(x, y, z);
@@ -126,7 +126,7 @@ namespace ORV.Controls
         #region utils
         public void SetZ(int row, int col, double z)
         {
-            int idx = verexIdx(row, col);
+            int idx = vertexIdx(row, col);
 
             updateMinMax(z, ref m_zMin, ref m_zMax);
 
@@ -135,7 +135,7 @@ namespace ORV.Controls
 
         public void SetColor(int row, int col, Color color)
         {
-            int idx = verexIdx(row, col);
+            int idx = vertexIdx(row, col);
             m_vertices[idx].color = color;
         }
 
