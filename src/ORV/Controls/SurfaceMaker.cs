@@ -379,12 +379,12 @@ namespace ORV.Controls
             mesh.Normals.Add(normal);
             mesh.Normals.Add(normal);
 
-            mesh.TriangleIndices.Add((int)2);
-            mesh.TriangleIndices.Add((int)0);
-            mesh.TriangleIndices.Add((int)1);
-            mesh.TriangleIndices.Add((int)2);
-            mesh.TriangleIndices.Add((int)1);
-            mesh.TriangleIndices.Add((int)3);
+            mesh.TriangleIndices.Add(2);
+            mesh.TriangleIndices.Add(0);
+            mesh.TriangleIndices.Add(1);
+            mesh.TriangleIndices.Add(2);
+            mesh.TriangleIndices.Add(1);
+            mesh.TriangleIndices.Add(3);
 
             Material material;
 
