@@ -428,7 +428,7 @@ namespace ORV.Controls{
                     TextureMapping.SetPixel(pixels, 1, 1, stride, v[n11].color);
                     TextureMapping.SetPixel(pixels, 0, 1, stride, v[n01].color);
 
-                    bmp.AddDirtyRect(new Int32Rect(0, 0, 2, 2));
+                    bmp.AddDirtyRect(new Int32Rect(0, 0, TEXTURE_SIZE, TEXTURE_SIZE));
                     bmp.Unlock();
 
                      _br = new ImageBrush(bmp);
