@@ -19,7 +19,7 @@ namespace ORV.Controls{
 
         bool _gH=false;
 
-        public bool GradietHeightColoring {
+        public bool GradientHeightColoring {
             get { return _gH; }
             set {_gH = value ;}
         }
@@ -28,9 +28,9 @@ namespace ORV.Controls{
 
         List<Geometry> _wireframeModel = new List<Geometry>();
 
-        public PlainSurfaceMaker(NoAxisInputSelector selector, IORData data, int selected_func, EColoringType gradietHeightColoring,int selctedX,int SelectedY)
-            : base(selector, data, selected_func,selctedX,SelectedY) {
-            _gH = gradietHeightColoring==EColoringType.eSmootness;
+        public PlainSurfaceMaker(NoAxisInputSelector selector, IORData data, int selected_func, EColoringType coloringType,int selectedX,int selectedY)
+            : base(selector, data, selected_func,selectedX,selectedY) {
+            _gH = coloringType==EColoringType.eSmootness;
             _textureMapping = new TextureMapping();
             if (_gH) {
                 _textureMapping.GradientStopColors.Clear();
