@@ -162,7 +162,7 @@ namespace ORV.Controls
                 if (value == null)
                     throw new ArgumentNullException("set ORData");
                 _data = value;
-                analyse_iputs();
+                analyse_inputs();
                 InputsCompleteType = _data.DataTypeComplete;
             }
         }
@@ -293,11 +293,11 @@ namespace ORV.Controls
         }
 
         public event EventHandler InputValueSelected;
-        private void UpdateAvailableCombolValueForOther(InputInfo info)
+        private void UpdateAvailableComboValueForOther(InputInfo info)
         {
             try
             {
-                _isSelctedComboIndexEvetLocked = true;
+                _isSelectedComboIndexEventLocked = true;
                 foreach (InputInfo inputInfo in _inputs)
                 {
                     inputInfo.StartUpdateComboValues();
@@ -307,7 +307,7 @@ namespace ORV.Controls
             }
             finally
             {
-                _isSelctedComboIndexEvetLocked = false;
+                _isSelectedComboIndexEventLocked = false;
             }
         }
         private void CheckSelectedComboValues()
@@ -338,7 +338,7 @@ namespace ORV.Controls
             return (_inputIndexes[row, info.MyIndex] == info.SelectedIndex);
         }
 
-        private bool _isSelctedComboIndexEvetLocked = false;
+        private bool _isSelectedComboIndexEventLocked = false;
         private void InputInfoOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
             var inpInfo = ((InputInfo)sender);
@@ -360,9 +360,9 @@ namespace ORV.Controls
                         {
                             _selectedAxisYInput = -1;
                         }
-                        if (!_isSelctedComboIndexEvetLocked)
+                        if (!_isSelectedComboIndexEventLocked)
                         {
-                            UpdateAvailableCombolValueForOther(inpInfo);
+                            UpdateAvailableComboValueForOther(inpInfo);
                         }
                     }
                     break;
@@ -376,7 +376,7 @@ namespace ORV.Controls
                 h(this, new EventArgs());
         }
 
-        private void analyse_iputs()
+        private void analyse_inputs()
         {
             InputsCompleteType = ResultCompleteType.Full;
 
