@@ -326,8 +326,7 @@ namespace ORV.Controls
                 {
                     foreach (InputInfo inputInfo in _inputs)
                     {
-                        var iii = _inputIndexes[i, inputInfo.MyIndex];
-                        inputInfo.AddRefIndex(iii);
+                        inputInfo.AddRefIndex(_inputIndexes[i, inputInfo.MyIndex]);
                     }
 
                 }
