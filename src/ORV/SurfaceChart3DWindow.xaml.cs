@@ -81,7 +81,7 @@ namespace ORV
                 vm.restore();
             }
             else
-                vm.OnRebuidSurface(true);
+                vm.OnRebuildSurface(true);
         }
 
         private void AddSurface_Executed(object sender, ExecutedRoutedEventArgs e)

@@ -59,7 +59,7 @@ namespace ORV.Controls
 
 					OnPropertyChanged(() => SelectedAxisXInput);
                     if (IsValidAxisSelect)
-                        OnRebuidSurface(true);
+                        OnRebuildSurface(true);
                     else
                     {
                         _maker.Clear();
@@ -85,7 +85,7 @@ namespace ORV.Controls
                     }
                     OnPropertyChanged(() => SelectedAxisYInput);
                     if (IsValidAxisSelect)
-                        OnRebuidSurface(true);
+                        OnRebuildSurface(true);
                     else
                     {
                         _maker.Clear();
@@ -111,7 +111,7 @@ namespace ORV.Controls
                     }
                     OnPropertyChanged(() => SelectedFunctionIndex);
                     if(IsValidAxisSelect)
-                        OnRebuidSurface(true);
+                        OnRebuildSurface(true);
                 } // if (value != _fIdx)
             }
 		}
@@ -138,7 +138,7 @@ namespace ORV.Controls
             }
         }
 
-	    public void OnRebuidSurface(bool is_notify_model)
+	    public void OnRebuildSurface(bool is_notify_model)
         {
             if (SelectedFunctionIndex >= 0)
             {
@@ -579,7 +579,7 @@ namespace ORV.Controls
 
                     surfacesSettings.Add(sPaprms);
 					surfacesInputSettings.Add(NewInputSelector);
-					OnRebuidSurface(true);
+					OnRebuildSurface(true);
 				}
 				catch (Exception e1)
 				{
@@ -664,7 +664,7 @@ namespace ORV.Controls
 					_fIdx = newState.SelectedFuncIndex;
 					_orvVM.Update3DState(newState);
 
-					OnRebuidSurface(true);
+					OnRebuildSurface(true);
 					return true;
 				}
 			}
@@ -776,7 +776,7 @@ namespace ORV.Controls
 			_yInp = backupState.SelectedYAxis;
 			_fIdx = backupState.SelectedFuncIndex;
 			_orvVM.Update3DState(backupState);
-			OnRebuidSurface(true);
+			OnRebuildSurface(true);
 		}
 
 		public bool SaveState(string file_name)
@@ -872,7 +872,7 @@ namespace ORV.Controls
         private void InputSelectorOnInputValueSelected(object sender, System.EventArgs eventArgs)
         {
 			if(IsValidAxisSelect)
-				OnRebuidSurface(true);
+				OnRebuildSurface(true);
         }
 
         private void OnChangeSurfaceSettings(object sender, PropertyChangedEventArgs e)
@@ -882,7 +882,7 @@ namespace ORV.Controls
             {
                 if (e.PropertyName == GetPropertyName(() => sPar.FigureColor)
 					|| e.PropertyName == GetPropertyName(() => sPar.FigureSize))
-                    OnRebuidSurface(true);
+                    OnRebuildSurface(true);
             }
         }
 
