@@ -113,7 +113,7 @@ namespace ORV.Controls
 					MainViewport.Children.Add(model);
 				}
 
-				if (_viewModel.IsWaterLevelVisisble && _viewModel.Surface != null)
+				if (_viewModel.IsWaterLevelVisible && _viewModel.Surface != null)
 				{
 					WaterLevel = _viewModel.Surface.MakeWaterlevelModel(_viewModel.WaterLevelAltitudePosition);
 					MainViewport.Children.Add(WaterLevel);
@@ -153,8 +153,8 @@ namespace ORV.Controls
 					_isWireframe = _viewModel.IsWireframe;
 					TransformChart();
 					break;
-				case "IsWaterLevelVisisble":
-					if (_viewModel.IsWaterLevelVisisble && WaterLevel == null && _viewModel.Surface != null)
+				case "IsWaterLevelVisible":
+					if (_viewModel.IsWaterLevelVisible && WaterLevel == null && _viewModel.Surface != null)
 					{
 						WaterLevel = _viewModel.Surface.MakeWaterlevelModel(_viewModel.WaterLevelAltitudePosition);
 						MainViewport.Children.Add(WaterLevel);
@@ -169,7 +169,7 @@ namespace ORV.Controls
 					MainViewport.InvalidateVisual();
 					break;
 				case "WaterLevelAltitudePosition":
-					if (!_viewModel.IsWaterLevelVisisble || _viewModel.Surface == null)
+					if (!_viewModel.IsWaterLevelVisible || _viewModel.Surface == null)
 						break;
 					if (WaterLevel != null)
 					{

@@ -286,17 +286,17 @@ namespace ORV.Controls
 		/// <summary>
 		/// отрисовывать ли водную поверхность поверх картинки
 		/// </summary>
-		protected bool _isWaterLevelVisisble;
+		protected bool _isWaterLevelVisible;
 
-		public bool IsWaterLevelVisisble
+		public bool IsWaterLevelVisible
 		{
-		    get { return _isWaterLevelVisisble; }
+		    get { return _isWaterLevelVisible; }
             set
             {
-                if (_isWaterLevelVisisble != value)
+                if (_isWaterLevelVisible != value)
                 {
-                    _isWaterLevelVisisble = value;
-                    OnPropertyChanged(() => IsWaterLevelVisisble);
+                    _isWaterLevelVisible = value;
+                    OnPropertyChanged(() => IsWaterLevelVisible);
                 }
             }
 		}
@@ -339,7 +339,7 @@ namespace ORV.Controls
                 if (_waterLevelAltitudePosition != value)
                 {
                     _waterLevelAltitudePosition = value;
-                    if(_isWaterLevelVisisble)
+                    if(_isWaterLevelVisible)
                         OnPropertyChanged(() => WaterLevelAltitudePosition);
                 }
             }
@@ -416,7 +416,7 @@ namespace ORV.Controls
 		    if (orvVM != null && orvVM.Data != null)
 		    {
 				ORData =  orvVM.Data;
-			    _isWaterLevelVisisble = orvVM.ShowWaterLevel;
+			    _isWaterLevelVisible = orvVM.ShowWaterLevel;
 			    _isWireframe = orvVM.ShowGrid;
 				_waterLevelAltitudePosition = orvVM.SliderValueAsWaterLevelAltitude ();
 
@@ -609,7 +609,7 @@ namespace ORV.Controls
                   new_state.SelectedFuncIndex = SelectedFunctionIndex;
                   new_state.SelectedXAxis = SelectedAxisXInput;
 			      new_state.SelectedYAxis = SelectedAxisYInput;
-                  new_state.ShowWaterLevel = _isWaterLevelVisisble;
+                  new_state.ShowWaterLevel = _isWaterLevelVisible;
                   new_state.WaterLevelPosition = (int)(_waterLevelAltitudePosition*1000);
                   new_state.ShowGrid = _isWireframe;
 
@@ -897,7 +897,7 @@ namespace ORV.Controls
             }
 			else if (propertyChangedEventArgs.PropertyName == GetPropertyName(() => vm.ShowWaterLevel))
             {
-                IsWaterLevelVisisble = vm.ShowWaterLevel;
+                IsWaterLevelVisible = vm.ShowWaterLevel;
             }
 			else if (propertyChangedEventArgs.PropertyName == GetPropertyName(() => vm.ShowGrid))
             {

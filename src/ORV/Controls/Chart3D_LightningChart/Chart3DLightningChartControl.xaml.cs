@@ -382,7 +382,7 @@ namespace ORV.Controls.Chart3D_LightningChart
             m_waterSurface.ContourPalette.Steps.Clear();
 
             Chart3DLightningChartVM dContext = this.DataContext as Chart3DLightningChartVM;
-            if (dContext != null && dContext.IsWaterLevelVisisble)
+            if (dContext != null && dContext.IsWaterLevelVisible)
             {
                 m_waterSurface.ContourPalette.Steps.Add(new PaletteStep(m_waterSurface.ContourPalette, System.Windows.Media.Color.FromArgb(50, 70, 175, 255), 5));
                 m_waterSurface.ContourPalette.Steps.Add(new PaletteStep(m_waterSurface.ContourPalette, System.Windows.Media.Color.FromArgb(50, 250, 250, 250), 10));
@@ -666,13 +666,13 @@ namespace ORV.Controls.Chart3D_LightningChart
                 CreateChart();
             else if (e.PropertyName == "CheckShowMessageHollowData")
                 CheckShowMessageHollowData();
-            else if (e.PropertyName == Notify.GetPropertyName(() => dContext.IsWaterLevelVisisble))
+            else if (e.PropertyName == Notify.GetPropertyName(() => dContext.IsWaterLevelVisible))
             {
                 chartControl.BeginUpdate();
                 foreach (PaletteStep item in m_waterSurface.ContourPalette.Steps)
                     item.Dispose();
                 m_waterSurface.ContourPalette.Steps.Clear();
-                if (dContext.IsWaterLevelVisisble)
+                if (dContext.IsWaterLevelVisible)
                 {
                     m_waterSurface.ContourPalette.Steps.Add(new PaletteStep(m_waterSurface.ContourPalette, System.Windows.Media.Color.FromArgb(50, 70, 175, 255), 5));
                     m_waterSurface.ContourPalette.Steps.Add(new PaletteStep(m_waterSurface.ContourPalette, System.Windows.Media.Color.FromArgb(50, 250, 250, 250), 10));

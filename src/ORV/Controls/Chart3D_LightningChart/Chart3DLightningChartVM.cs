@@ -224,7 +224,7 @@ namespace ORV.Controls.Chart3D_LightningChart {
                 state.SelectedYAxis = SelectedYInput;
                 state.SelectedInputNamesXAxis = SelectedInputNames1;
                 state.SelectedInputNamesYAxis = SelectedInputNames2;
-                state.ShowWaterLevel = _isWaterLevelVisisble;
+                state.ShowWaterLevel = _isWaterLevelVisible;
                 state.WaterLevelPosition = (int)(_waterLevelAltitudePosition * 1000);
                 state.ShowGrid = _isWireframe;
 
@@ -566,7 +566,7 @@ namespace ORV.Controls.Chart3D_LightningChart {
         }
 
         void SaveSettings() {
-            RegHelpers.SaveRegistryString(RegMain, "IsWaterLevel", IsWaterLevelVisisble.ToString());
+            RegHelpers.SaveRegistryString(RegMain, "IsWaterLevel", IsWaterLevelVisible.ToString());
             RegHelpers.SaveRegistryString(RegMain, "IsWireframe", IsWireframe.ToString());
             RegHelpers.SaveRegistryString(RegMain, "IsDisableMessage3DHollowData", IsDisabledMessage3DHollowData.ToString());
         }
