@@ -117,7 +117,7 @@ namespace ORV.Controls
 				{
 					WaterLevel = _viewModel.Surface.MakeWaterlevelModel(_viewModel.WaterLevelAltitudePosition);
 					MainViewport.Children.Add(WaterLevel);
-					_viewModel.WaterLeveldPosition = _viewModel.Surface.WaterLevelPosition;
+					_viewModel.WaterLevelPosition = _viewModel.Surface.WaterLevelPosition;
 				}
 				else
 				{
@@ -158,7 +158,7 @@ namespace ORV.Controls
 					{
 						WaterLevel = _viewModel.Surface.MakeWaterlevelModel(_viewModel.WaterLevelAltitudePosition);
 						MainViewport.Children.Add(WaterLevel);
-						_viewModel.WaterLeveldPosition = _viewModel.Surface.WaterLevelPosition;
+						_viewModel.WaterLevelPosition = _viewModel.Surface.WaterLevelPosition;
 						TransformChart();
 					}
 					else
@@ -176,7 +176,7 @@ namespace ORV.Controls
 						MainViewport.Children.Remove(WaterLevel);
 					}
 					WaterLevel = _viewModel.Surface.MakeWaterlevelModel(_viewModel.WaterLevelAltitudePosition);
-					_viewModel.WaterLeveldPosition = _viewModel.Surface.WaterLevelPosition;
+					_viewModel.WaterLevelPosition = _viewModel.Surface.WaterLevelPosition;
 					MainViewport.Children.Add(WaterLevel);
 					TransformChart();
 					

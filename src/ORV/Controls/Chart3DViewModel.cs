@@ -376,7 +376,7 @@ namespace ORV.Controls
 		/// <summary>
 		/// передает положение уровня воды в родительскую модель
 		/// </summary>
-		public double WaterLeveldPosition { set { _orvVM.SliderDValue = value; } }
+		public double WaterLevelPosition { set { _orvVM.SliderDValue = value; } }
 
 		#endregion PARENT
 
