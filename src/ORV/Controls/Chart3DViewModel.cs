@@ -500,10 +500,10 @@ namespace ORV.Controls
 		}
 		#endregion VIEWPORT
 
-		private NoAxisInputSelector LoadInputs(IORData _data)
+		private NoAxisInputSelector LoadInputs(IORData data)
 		{
 			NoAxisInputSelector NewInputSelector = new NoAxisInputSelector();
-			NewInputSelector.ORData = _data;
+			NewInputSelector.ORData = data;
 			/// проверяем совпадение структуры к текущей
 			foreach (InputInfo t in InputSelector)
 			{
