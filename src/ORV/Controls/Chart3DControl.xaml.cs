@@ -315,10 +315,10 @@ namespace ORV.Controls
 
 		private void TrackballOnLMouseDoubleClick(object sender, MouseEventArgs e)
 		{
-			var mousPos = e.GetPosition(MainViewport);
+			var mousePos = e.GetPosition(MainViewport);
 			if (_viewModel != null && _viewModel.Surface != null)
 			{
-				SelectedVertex = _viewModel.SelectVertex(mousPos);
+				SelectedVertex = _viewModel.SelectVertex(mousePos);
 				_viewModel.ApplyInput(_selectedVertex, Window.GetWindow(this));
 			}  
 		}
@@ -327,10 +327,10 @@ namespace ORV.Controls
 		{
 			if (!_trackball.isLMouseDown)
 			{
-				var mousPos = e.GetPosition(MainViewport);
+				var mousePos = e.GetPosition(MainViewport);
 				if (_viewModel != null && _viewModel.Surface != null)
 				{
-					SelectedVertex = _viewModel.SelectVertex(mousPos);
+					SelectedVertex = _viewModel.SelectVertex(mousePos);
 				}
 			}
 			else
@@ -377,8 +377,7 @@ namespace ORV.Controls
 				dVal = -dVal;
 
 			double dRounded = Math.Round(dVal, n);
-			string sRounded = dRounded.ToString();
-			return sRounded;
+			return dRounded.ToString();
 		}
 
 
