@@ -101,7 +101,6 @@ namespace ORV.Chart3D
 
         void MouseRDownHandler(object sender, MouseButtonEventArgs e)
         {
-            var mPos = e.GetPosition(MainViewport);
         }
 
         void MouseDownHandler(object sender, MouseButtonEventArgs e)
