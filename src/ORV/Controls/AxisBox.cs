@@ -464,9 +464,7 @@ namespace ORV.Controls
         {
             for (int i = 0; i < axisPoints.Length; i++)
             {
-                 var dirAxis = _range.Center - axisPoints[i];
-                 Media3D.Point3D endPoint = axisPoints[i];
-                axisPoints2D[i] = tr.VertexToScreenPt3(endPoint, vp);
+                axisPoints2D[i] = tr.VertexToScreenPt3(axisPoints[i], vp);
             }
             redraw2DAxisModel(vp);
              detectNearFarAxispoints(out _nearIndex, out _farIndex);
