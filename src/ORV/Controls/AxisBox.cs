@@ -580,7 +580,6 @@ namespace ORV.Controls
         }
         private List<double> buildAxisRisks(Axis2D.EAxisType _type, out double minV, out double  maxV, out double  rV)
         {
-            List<double> rv = new List<double>();
             
             switch (_type)
             {
@@ -603,8 +602,7 @@ namespace ORV.Controls
                     throw new ArgumentOutOfRangeException("_type");
                     
             }
-            rv = getRisks(minV, maxV, rV);
-            return rv;
+            return getRisks(minV, maxV, rV);
             
         }
         private void AddAxisLabel(Axis2D x, System.Windows.Controls.Viewport3D vp)
