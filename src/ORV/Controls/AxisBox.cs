@@ -496,14 +496,14 @@ namespace ORV.Controls
             Media3D.Point3D toPoint = axisPoints2D[ax.To];
             return new  Media3D.Point3D( (fromPoint.X + toPoint.X)/2, (fromPoint.Y + toPoint.Y)/2, (fromPoint.Z + toPoint.Z)/2 );
         }
-        private Axis2D nearestAxis(Axis2D neares, Axis2D other)
+        private Axis2D nearestAxis(Axis2D nearest, Axis2D other)
         {
-            if (neares == null) return other;
+            if (nearest == null) return other;
             var c1 = GetCenter2D(other);
-            var c2 = GetCenter2D(neares);
+            var c2 = GetCenter2D(nearest);
             if (c1.Z > c2.Z)
                 return other;
-            return neares;
+            return nearest;
         }
         private static int GetDigits(double dVal)
         {
