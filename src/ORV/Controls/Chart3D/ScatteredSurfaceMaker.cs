@@ -63,7 +63,7 @@ namespace ORV.Controls.Chart3D
 			Double yradius = wpfWorldYRange / (11 - _figureSize);
 			Double zradius = wpfWorldZRange / (11 - _figureSize);
 
-			var ellipsee = new WPFChart3D.Ellipse3D(xradius, yradius, zradius * 0.3, 7);
+			var ellipse = new WPFChart3D.Ellipse3D(xradius, yradius, zradius * 0.3, 7);
 
 
 
@@ -71,8 +71,8 @@ namespace ORV.Controls.Chart3D
 			var offset = Center - v.position;
 
 			var position = v.position - offset;
-			WPFChart3D.TransformMatrix.Transform(ellipsee, position);
-			var mesh = new MeshGeometry3D(); ellipsee.FillMeshGeometry(mesh);
+			WPFChart3D.TransformMatrix.Transform(ellipse, position);
+			var mesh = new MeshGeometry3D(); ellipse.FillMeshGeometry(mesh);
 			DiffuseMaterial material = new DiffuseMaterial(new SolidColorBrush(Color));
 			var m_surface = new GeometryModel3D(mesh, material);
 
