@@ -1,7 +1,6 @@
 using OxyPlot;
 using OxyPlot.Wpf;
 using BrineLia;
-using BrineLia;
 using System;
 using System.Windows;
 using System.Windows.Media;
