@@ -149,7 +149,7 @@ namespace ORV.Controls
                     var selector = (NoAxisInputSelector)surfacesInputSettings[k];
                     var settings = surfacesSettings[k];
                     ISurfaceCreator maker = new PlainSurfaceMaker(selector, selector.ORData, _fIdx, settings.ColoringType, _xInp, _yInp);
-                    settings.IsSurfaceAvaible = ((SurfaceMaker)maker).IsFullData;
+                    settings.IsSurfaceAvailable = ((SurfaceMaker)maker).IsFullData;
                     if (settings.SurfaceType != ESurfaceType.ePlain)
                         maker = new Chart3D.ScatteredSurfaceMaker(selector, selector.ORData, _fIdx, settings.FigureColor, settings.FigureSize, _xInp, _yInp);
                     _fullRange.update(maker.Range);

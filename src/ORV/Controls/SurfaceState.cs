@@ -10,11 +10,11 @@ namespace ORV.Controls
 	[Serializable]
 	public class SurfacePaprms : SurfaceState
 	{
-		private bool _isSurfaceAvaible;
-		public bool IsSurfaceAvaible { get { return _isSurfaceAvaible; } set
+		private bool _isSurfaceAvailable;
+		public bool IsSurfaceAvailable { get { return _isSurfaceAvailable; } set
 			{
-				_isSurfaceAvaible = value;
-				OnPropertyChanged(() => IsSurfaceAvaible);
+				_isSurfaceAvailable = value;
+				OnPropertyChanged(() => IsSurfaceAvailable);
 				OnPropertyChanged(() => SurfaceType);
 				OnPropertyChanged(() => Name);
 				OnPropertyChanged(() => IsPlainControlsVisible);
@@ -37,7 +37,7 @@ namespace ORV.Controls
 
 		public override ESurfaceType SurfaceType { get
 			{
-				if (ResultTypeData != OResultData.ResultCompleteType.GA && IsSurfaceAvaible) return ESurfaceType.ePlain;
+				if (ResultTypeData != OResultData.ResultCompleteType.GA && IsSurfaceAvailable) return ESurfaceType.ePlain;
 				else return ESurfaceType.eGA;
 			} set
 			{
@@ -54,7 +54,7 @@ namespace ORV.Controls
 		public SurfacePaprms(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
 		{
 			_resultTypeData = (OResultData.ResultCompleteType)info.GetValue("ResultTypeData", typeof(OResultData.ResultCompleteType));
-			_isSurfaceAvaible = info.GetBoolean("IsSurfaceAvaible");
+			_isSurfaceAvailable = info.GetBoolean("IsSurfaceAvaible");
 			_isContainsHollow = info.GetBoolean("IsContainsHollow");
 			_sourceFile = info.GetString("SourceFile");
 			_sourceName = info.GetString("SourceName");
@@ -64,7 +64,7 @@ namespace ORV.Controls
 		{
 			base.GetObjectData(info, context);
 			info.AddValue("ResultTypeData", ResultTypeData);
-			info.AddValue("IsSurfaceAvaible", IsSurfaceAvaible);
+			info.AddValue("IsSurfaceAvaible", IsSurfaceAvailable);
 			info.AddValue("IsContainsHollow", IsContainsHollow);
 			info.AddValue("SourceFile", SourceFile);
 			info.AddValue("SourceName", SourceName);
@@ -213,7 +213,7 @@ namespace ORV.Controls
 			if (settings == null) return base.Compare(obj);
 			if (!base.Compare(obj)) return false;
 
-			if (IsSurfaceAvaible != settings.IsSurfaceAvaible) return false;
+			if (IsSurfaceAvailable != settings.IsSurfaceAvailable) return false;
 			if (IsContainsHollow != settings.IsContainsHollow) return false;
 			if (ResultTypeData != settings.ResultTypeData) return false;
 

@@ -266,10 +266,10 @@ namespace ORV.Controls.Chart3D_LightningChart {
 
         #region Hellper methods
 
-        List<Point3DTableHelper> GetPoints(int func, int xInput, int yInput, IORData data, int index, out double[] values, out List<double> xValues, out List<double> yValues, out bool isContainsHollow, out bool isSurfaceAvaible) {
+        List<Point3DTableHelper> GetPoints(int func, int xInput, int yInput, IORData data, int index, out double[] values, out List<double> xValues, out List<double> yValues, out bool isContainsHollow, out bool isSurfaceAvailable) {
             if (data == null || xInput == yInput) {
                 isContainsHollow = true;
-                isSurfaceAvaible = false;
+                isSurfaceAvailable = false;
                 values = null;
                 xValues = null;
                 yValues = null;
@@ -308,12 +308,12 @@ namespace ORV.Controls.Chart3D_LightningChart {
             }
             if (data.DataTypeComplete == ResultCompleteType.GA) {
                 isContainsHollow = true;
-                isSurfaceAvaible = false;
+                isSurfaceAvailable = false;
             } else {
                 isContainsHollow = dihs.Any(d => d == null)
                     || dihs.Any(d => d.CountVals != dihs[0].CountVals)
                     || dihs.Any(d => d.CheckIsDataContainsHollow());
-                isSurfaceAvaible = dihs.Where(d => d != null).Count() > 1
+                isSurfaceAvailable = dihs.Where(d => d != null).Count() > 1
                     && dihs.Where(d => d != null).Any(d => d.CountVals > 1);
             }
 
@@ -362,13 +362,13 @@ namespace ORV.Controls.Chart3D_LightningChart {
                 double[] values;
                 List<double> xValues, yValues;
                 bool isContainsHollow = false;
-                bool isSurfaceAvaible = true;
-                var pointsTab = GetPoints(func, xInput, yInput, data, index, out values, out xValues, out yValues, out isContainsHollow, out isSurfaceAvaible).
+                bool isSurfaceAvailable = true;
+                var pointsTab = GetPoints(func, xInput, yInput, data, index, out values, out xValues, out yValues, out isContainsHollow, out isSurfaceAvailable).
                     OrderBy(o => o.Row).
                     OrderBy(o => o.Col).
                     ToArray();
                 surfacesSettings[index].IsContainsHollow = isContainsHollow;
-                surfacesSettings[index].IsSurfaceAvaible = isSurfaceAvaible;
+                surfacesSettings[index].IsSurfaceAvailable = isSurfaceAvailable;
 
                 double minF = 0;
                 double maxF = 0;
@@ -386,7 +386,7 @@ namespace ORV.Controls.Chart3D_LightningChart {
                     minR = pointsTab.Select(p => p.Value.Y).Min();
                     maxR = pointsTab.Select(p => p.Value.Y).Max();
 
-                    if (data.DataTypeComplete != ResultCompleteType.GA && isSurfaceAvaible != false) {
+                    if (data.DataTypeComplete != ResultCompleteType.GA && isSurfaceAvailable != false) {
                         var sms1 = new SurfaceMeshSeries3D(view3D, Axis3DBinding.Primary, Axis3DBinding.Primary, Axis3DBinding.Primary);
                         sms1.Tag = data;
                         sms1.MouseInteraction = true;
