@@ -109,13 +109,13 @@ namespace ORV.Controls.Chart3D_LightningChart {
                     OnPropertyChanged(() => SelectedInputNames2);
                 }
 
-                SynkSelectedInputs();
+                SyncSelectedInputs();
                 OnPropertyChanged(() => SelectedInputNames1);
                 OnPropertyChanged(() => DataCollection);
             }
         }
 
-        void SynkSelectedInputs() {
+        void SyncSelectedInputs() {
             if (ORData != null) {
                 for (int i = 0; i < ORData.SignalInputNames.Length; i++) {
                     if (ORData.SignalInputNames[i] == _selectedInputNames1 && _selectedXInput != i) {
@@ -145,7 +145,7 @@ namespace ORV.Controls.Chart3D_LightningChart {
                     OnPropertyChanged(() => SelectedInputNames1);
                 }
 
-                SynkSelectedInputs();
+                SyncSelectedInputs();
                 OnPropertyChanged(() => SelectedInputNames2);
                 OnPropertyChanged(() => DataCollection);
             }
@@ -596,7 +596,7 @@ namespace ORV.Controls.Chart3D_LightningChart {
                 _selectedInputNames2 = ORData.SignalInputNames[maxI2];
                 OnPropertyChanged(() => SelectedInputNames1);
                 OnPropertyChanged(() => SelectedInputNames2);
-                SynkSelectedInputs();
+                SyncSelectedInputs();
                 OnPropertyChanged(() => DataCollection);
             }
             if (ORData != null && !string.IsNullOrWhiteSpace(ORData.FuncOptimizeName)) {
