@@ -576,24 +576,24 @@ namespace ORV.Controls.Chart3D_LightningChart {
 
         public void InitDefault() {
             if (ORData != null && ORData.SignalInputNames != null && ORData.SignalInputNames.Length >= 2) {
-                int maxC1 = 0, maxI1 = -1;
-                int maxC2 = -1, maxI2 = 0;
+                int maxIndex1 = 0, maxCount1 = -1;
+                int maxCount2 = -1, maxIndex2 = 0;
                 for (int i = 0; i < ORData.SignalInputNames.Length; i++) {
                     var countV1 = GetInputs(ORData, i).Distinct().Count();
-                    if (countV1 > maxI1) {
-                        if (maxI1 > -1) {
-                            maxC2 = maxI1;
-                            maxI2 = maxC1;
+                    if (countV1 > maxCount1) {
+                        if (maxCount1 > -1) {
+                            maxCount2 = maxCount1;
+                            maxIndex2 = maxIndex1;
                         }
-                        maxI1 = countV1;
-                        maxC1 = i;
-                    } else if (countV1 > maxC2) {
-                        maxC2 = countV1;
-                        maxI2 = i;
+                        maxCount1 = countV1;
+                        maxIndex1 = i;
+                    } else if (countV1 > maxCount2) {
+                        maxCount2 = countV1;
+                        maxIndex2 = i;
                     }
                 }
-                _selectedInputNames1 = ORData.SignalInputNames[maxC1];
-                _selectedInputNames2 = ORData.SignalInputNames[maxI2];
+                _selectedInputNames1 = ORData.SignalInputNames[maxIndex1];
+                _selectedInputNames2 = ORData.SignalInputNames[maxIndex2];
                 OnPropertyChanged(() => SelectedInputNames1);
                 OnPropertyChanged(() => SelectedInputNames2);
                 SyncSelectedInputs();
