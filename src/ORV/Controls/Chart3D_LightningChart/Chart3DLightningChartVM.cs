@@ -462,10 +462,7 @@ namespace ORV.Controls.Chart3D_LightningChart {
                         pl.LineVisible = data.DataTypeComplete != ResultCompleteType.GA;
                         pl.LineStyle.Color = surfacesSettings[index].FigureColor;
                         pl.LineStyle.Width = mj / 6;
-                        pl.AddPoints(pointsTab.Select(p => {
-                            var v = p.Value;
-                            return new SeriesPoint3D(v.X, p.Value.Z, p.Value.Y);
-                        }).ToArray(), false);
+                        pl.AddPoints(pointsTab.Select(p => new SeriesPoint3D(p.Value.X, p.Value.Z, p.Value.Y)).ToArray(), false);
                         view3D.PointLineSeries3D.Add(pl);
                     }
                 }
