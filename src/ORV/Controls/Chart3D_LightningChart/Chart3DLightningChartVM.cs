@@ -264,7 +264,7 @@ namespace ORV.Controls.Chart3D_LightningChart {
         }
         #endregion
 
-        #region Hellper methods
+        #region Helper methods
 
         List<Point3DTableHelper> GetPoints(int func, int xInput, int yInput, IORData data, int index, out double[] values, out List<double> xValues, out List<double> yValues, out bool isContainsHollow, out bool isSurfaceAvailable) {
             if (data == null || xInput == yInput) {
