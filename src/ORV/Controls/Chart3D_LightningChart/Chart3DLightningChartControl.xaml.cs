@@ -265,14 +265,14 @@ namespace ORV.Controls.Chart3D_LightningChart
         /// </summary>
         public void Copy2ClipboardAsPNG()
         {
-            Clipboard.SetImage(makeImgeSource());
+            Clipboard.SetImage(makeImageSource());
         }
 
         /// <summary>
         /// Сгенерировать картинку
         /// </summary>
         /// <returns></returns>
-        public System.Windows.Media.Imaging.BitmapSource makeImgeSource()
+        public System.Windows.Media.Imaging.BitmapSource makeImageSource()
         {
             System.Windows.Media.Imaging.BitmapImage bmp = new System.Windows.Media.Imaging.BitmapImage();
             bmp.BeginInit();
