@@ -61,7 +61,7 @@ namespace ORV.Controls.Chart3D_LightningChart
         /// <summary>
         /// Режимы отрисовки и признак их использования
         /// </summary>
-        private Dictionary<RendererDeviceType, bool> _modeRenderes = new Dictionary<RendererDeviceType, bool>()
+        private Dictionary<RendererDeviceType, bool> _modeRenderers = new Dictionary<RendererDeviceType, bool>()
         {
             { RendererDeviceType.HardwareOnlyD9, false },
             { RendererDeviceType.HardwareOnlyD11, false },
@@ -163,10 +163,10 @@ namespace ORV.Controls.Chart3D_LightningChart
                 else
                     chartControl.ChartRenderOptions.DeviceType = RendererDeviceType.SoftwareOnlyD11;
             }
-            if (_modeRenderes.Keys.Contains(chartControl.ChartRenderOptions.DeviceType))
-                _modeRenderes[chartControl.ChartRenderOptions.DeviceType] = true;
+            if (_modeRenderers.Keys.Contains(chartControl.ChartRenderOptions.DeviceType))
+                _modeRenderers[chartControl.ChartRenderOptions.DeviceType] = true;
             else
-                _modeRenderes.Add(chartControl.ChartRenderOptions.DeviceType, true);
+                _modeRenderers.Add(chartControl.ChartRenderOptions.DeviceType, true);
 
             if (str3.Trim().ToLowerInvariant() == "true")
                 chartControl.Options.ThrowChartExceptions = true;
@@ -454,7 +454,7 @@ namespace ORV.Controls.Chart3D_LightningChart
                     Trace.TraceInformation(String.Format("{0} - {1}, Success={2}, Description={3}",
                         result.DateTime, result.DeviceType, result.Success, sb.ToString().Trim()));
                 }
-                if (_modeRenderes.Values.All(v => v))
+                if (_modeRenderers.Values.All(v => v))
                 {
                     Trace.TraceError("All mode render create failed. 3D chart will to disposed.");
                     Dispose();
@@ -462,11 +462,11 @@ namespace ORV.Controls.Chart3D_LightningChart
                     return;
                 }
 
-                foreach (var item in _modeRenderes.ToList())
+                foreach (var item in _modeRenderers.ToList())
                 {
                     if (item.Value == false)
                     {
-                        _modeRenderes[item.Key] = true;
+                        _modeRenderers[item.Key] = true;
                         try
                         {
                             Trace.TraceInformation(string.Format("Mode activated: {0}", item.Key.ToString()));
