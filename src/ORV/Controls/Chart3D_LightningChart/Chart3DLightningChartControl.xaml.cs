@@ -122,43 +122,43 @@ namespace ORV.Controls.Chart3D_LightningChart
 
             // читаем настройки
             string regNameTypeOfAcceleration = "TypeOfAccelerationDX";
-            string str1 = "Hardware";
-            string regNameTypeAccelerationDX = "TypeOfDirectXVersion";
-            string str2 = "9";
+            string typeOfAcceleration = "Hardware";
+            string regNameTypeOfDirectXVersion = "TypeOfDirectXVersion";
+            string directXVersion = "9";
             string regNameThrowException3DChart = "ThrowException3DChart";
-            string str3 = "False";
+            string throwException3DChart = "False";
 
-            RegHelpers.ReadRegistryString(Chart3DLightningChartVM.RegMain, regNameTypeOfAcceleration, ref str1, str1);
-            if (str1.ToLowerInvariant().Trim() != "hardware" && str1.ToLowerInvariant().Trim() != "software")
+            RegHelpers.ReadRegistryString(Chart3DLightningChartVM.RegMain, regNameTypeOfAcceleration, ref typeOfAcceleration, typeOfAcceleration);
+            if (typeOfAcceleration.ToLowerInvariant().Trim() != "hardware" && typeOfAcceleration.ToLowerInvariant().Trim() != "software")
             {
-                str1 = "Hardware";
-                RegHelpers.SaveRegistryString(Chart3DLightningChartVM.RegMain, regNameTypeOfAcceleration, str1);
+                typeOfAcceleration = "Hardware";
+                RegHelpers.SaveRegistryString(Chart3DLightningChartVM.RegMain, regNameTypeOfAcceleration, typeOfAcceleration);
             }
 
-            RegHelpers.ReadRegistryString(Chart3DLightningChartVM.RegMain, regNameTypeAccelerationDX, ref str2, str2);
-            if (str2.Trim() != "9" && str2.Trim() != "11")
+            RegHelpers.ReadRegistryString(Chart3DLightningChartVM.RegMain, regNameTypeOfDirectXVersion, ref directXVersion, directXVersion);
+            if (directXVersion.Trim() != "9" && directXVersion.Trim() != "11")
             {
-                str2 = "9";
-                RegHelpers.SaveRegistryString(Chart3DLightningChartVM.RegMain, regNameTypeAccelerationDX, str2);
+                directXVersion = "9";
+                RegHelpers.SaveRegistryString(Chart3DLightningChartVM.RegMain, regNameTypeOfDirectXVersion, directXVersion);
             }
 
-            RegHelpers.ReadRegistryString(Chart3DLightningChartVM.RegMain, regNameThrowException3DChart, ref str3, str3);
-            if (str3.Trim().ToLowerInvariant() != "false" && str3.Trim().ToLowerInvariant() != "true")
+            RegHelpers.ReadRegistryString(Chart3DLightningChartVM.RegMain, regNameThrowException3DChart, ref throwException3DChart, throwException3DChart);
+            if (throwException3DChart.Trim().ToLowerInvariant() != "false" && throwException3DChart.Trim().ToLowerInvariant() != "true")
             {
-                str3 = "False";
-                RegHelpers.SaveRegistryString(Chart3DLightningChartVM.RegMain, regNameThrowException3DChart, str3);
+                throwException3DChart = "False";
+                RegHelpers.SaveRegistryString(Chart3DLightningChartVM.RegMain, regNameThrowException3DChart, throwException3DChart);
             }
 
-            if (str1.ToLowerInvariant().Trim() == "hardware")
+            if (typeOfAcceleration.ToLowerInvariant().Trim() == "hardware")
             {
-                if (str2.Trim() == "9")
+                if (directXVersion.Trim() == "9")
                     chartControl.ChartRenderOptions.DeviceType = RendererDeviceType.HardwareOnlyD9;
                 else
                     chartControl.ChartRenderOptions.DeviceType = RendererDeviceType.HardwareOnlyD11;
             }
             else
             {
-                if (str2.Trim() == "9")
+                if (directXVersion.Trim() == "9")
                     chartControl.ChartRenderOptions.DeviceType = RendererDeviceType.SoftwareOnlyD9;
                 else
                     chartControl.ChartRenderOptions.DeviceType = RendererDeviceType.SoftwareOnlyD11;
@@ -168,7 +168,7 @@ namespace ORV.Controls.Chart3D_LightningChart
             else
                 _modeRenderers.Add(chartControl.ChartRenderOptions.DeviceType, true);
 
-            if (str3.Trim().ToLowerInvariant() == "true")
+            if (throwException3DChart.Trim().ToLowerInvariant() == "true")
                 chartControl.Options.ThrowChartExceptions = true;
 
             chartControl.ChartError += new LightningChartUltimate.ChartErrorHandler(chartControl_ChartError);
