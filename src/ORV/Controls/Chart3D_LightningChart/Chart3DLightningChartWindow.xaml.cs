@@ -114,7 +114,7 @@ namespace ORV.Controls.Chart3D_LightningChart
 				// The saved state must be a WindowState name, as OnClosing writes it, or
 				// Enum.Parse throws.
 				if (RegHelpers.ReadRegistryString(Properties.Settings.Default.RegMain, "CH3D_WindowState", ref windowState))
-					WindowState = (WindowState)Enum.Parse(typeof(WindowState), windowState.ToString());
+					WindowState = (WindowState)Enum.Parse(typeof(WindowState), windowState);
 				else
 					WindowState = WindowState.Normal;
 			}
