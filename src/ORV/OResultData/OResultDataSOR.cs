@@ -59,9 +59,9 @@ namespace ORV.OResultData
 									
 									int vtype = inpContainer.get_InputValueType(i);
 									string inputName = inpContainer.get_InputName(i);
-									Double strStart;
-									Double strEnd;
-									Double strStep;
+									Double start;
+									Double end;
+									Double step;
 
 									string valStart;
 									string valEnd;
@@ -69,19 +69,19 @@ namespace ORV.OResultData
 									inpContainer.GetInputValues(i, out valStart, out valEnd, out valStep);
 									string currentValue = inpContainer.get_LocalCurrentValue(i); 
 
-									if (	Double.TryParse(currentValue, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture,  out strEnd) && 
-											Double.TryParse(valStart, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out strStart) && 
-											Double.TryParse(valEnd, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture,  out strEnd) &&
-										Double.TryParse(valStep, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out strStep))
+									if (	Double.TryParse(currentValue, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture,  out end) && 
+											Double.TryParse(valStart, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out start) && 
+											Double.TryParse(valEnd, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture,  out end) &&
+										Double.TryParse(valStep, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out step))
 									{
-										inputsInfo.Add(new InputHelper() { Name = signalName, SubName = inputName, Start = strStart, Stop = strEnd, Step = strStep });
-										if (strStart != strEnd)
+										inputsInfo.Add(new InputHelper() { Name = signalName, SubName = inputName, Start = start, Stop = end, Step = step });
+										if (start != end)
 										{
-											strOptUserInfo.AppendLine(string.Format("{0} {1} ({2}...{3}, {4})", signalName, inputName, strStart, strEnd, strStep));
+											strOptUserInfo.AppendLine(string.Format("{0} {1} ({2}...{3}, {4})", signalName, inputName, start, end, step));
 										}
 										else
 										{
-											strOptUserInfo.AppendLine(string.Format("{0} {1} ({2})", signalName, inputName, strStart));
+											strOptUserInfo.AppendLine(string.Format("{0} {1} ({2})", signalName, inputName, start));
 										}
 									}
 									else 
