@@ -587,7 +587,7 @@ namespace ORV.Controls.TableHelper
     /// <summary>
     /// Direction is stored as SelectedIndex: 0 for ascending, 1 for descending. Equals and
     /// GetHashCode use Name only, so two headers on the same column compare equal whatever their
-    /// direction, while GetHashCode2 includes the direction. Name must be non-null before hashing.
+    /// direction. Name must be non-null before hashing.
     /// </summary>
     public class SortHeader : Notify
     {
@@ -655,13 +655,6 @@ namespace ORV.Controls.TableHelper
         public override int GetHashCode()
         {
             return this.Name.GetHashCode();
-        }
-        /// <summary>
-        /// Example: "Net Profit" sorted descending hashes the text "Net Profit1".
-        /// </summary>
-        public int GetHashCode2()
-        {
-            return (Name + this.SelectedIndex.ToString()).GetHashCode();
         }
 
         /// <summary>
